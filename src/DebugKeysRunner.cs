@@ -116,8 +116,8 @@ namespace WeaponFramework
             if (!Core.Built || MatchmakingHandler.IsNetworkMatch) return;
             if (Input.GetKeyDown(KeyCode.BackQuote))
             {
-                foreach (WeaponInfo w in Core.Weapons)
-                    Plugin.Log.LogInfo("  " + (w == null ? null : w.ToString()) + " " + w.Category + (w.Enabled ? "" : " (off)"));
+                foreach (WeaponInfo listed in Core.Weapons)
+                    Plugin.Log.LogInfo("  " + (listed == null ? null : listed.ToString()) + " " + listed.Category + (listed.Enabled ? "" : " (off)"));
                 StatsDump.Run();
             }
             if (Input.GetKeyDown(KeyCode.Minus))

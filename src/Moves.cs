@@ -34,8 +34,9 @@ namespace WeaponFramework
         }
 
         /// <summary>Moves every body part by the same offset (joints stay intact) and
-        /// optionally ends the old velocity.</summary>
-        public static void Teleport(Controller c, Vector3 offset, bool stop = true)
+        /// optionally ends the old velocity. With visual, the player's world-space lines move
+        /// along, so the drawn body arrives with the bodies.</summary>
+        public static void Teleport(Controller c, Vector3 offset, bool stop = true, bool visual = false)
         {
             offset.x = 0f;
             foreach (Rigidbody body in Players.Bodies(c))
@@ -47,6 +48,13 @@ namespace WeaponFramework
                     body.angularVelocity = Vector3.zero;
                 }
             }
+            Renderers renderers = visual && c != null ? c.GetComponentInChildren<Renderers>() : null;
+            if (renderers == null) return;
+            // World-space lines keep their points where they were drawn, so they are shifted by
+            // the same offset, as Fx.Ghosts does for its copies.
+            foreach (LineRenderer lr in renderers.GetComponentsInChildren<LineRenderer>())
+                if (lr.useWorldSpace)
+                    for (int j = 0; j < lr.positionCount; j++) lr.SetPosition(j, lr.GetPosition(j) + offset);
         }
 
         /// <summary>

@@ -320,6 +320,24 @@ namespace WeaponFramework
         }
     }
 
+    public sealed class WeaponCategory
+    {
+        public string Id { get; private set; }
+        public string Name { get; internal set; }
+        public int Order { get; private set; }
+        public string Description { get; private set; }
+        public string Mod { get; private set; }
+        /// <summary>
+        /// Insertion counter, the tie breaker when two categories share an order.
+        /// </summary>
+        internal int Added;
+
+        internal WeaponCategory(string id, string name, int order, string description, string mod)
+        {
+            Id = id; Name = name; Order = order; Description = description; Mod = mod;
+        }
+    }
+
     public sealed class WeaponInfo
     {
         public string Id { get; private set; }

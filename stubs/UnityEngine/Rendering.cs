@@ -1,0 +1,667 @@
+// Stand-in for the Unity engine: rendering data only (shaders, materials, renderers, meshes,
+// line and trail renderers, particle systems, textures). Nothing is drawn.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    // A shader by name with the properties it declares and their defaults.
+    public sealed class Shader : Object
+    {
+        private static readonly Dictionary<string, Shader> s_Found = new Dictionary<string, Shader>();
+
+        [NonSerialized] internal Dictionary<string, Color> ColorDefaults = new Dictionary<string, Color>();
+        [NonSerialized] internal HashSet<string> TextureNames = new HashSet<string>();
+        [NonSerialized] internal Dictionary<string, float> FloatDefaults = new Dictionary<string, float>();
+
+        private Shader()
+        {
+        }
+
+        // The same Shader object for a name each time; null for a shader the stand-in does not know.
+        public static Shader Find(string name)
+        {
+            if (name == null) return null;
+            Shader found;
+            if (s_Found.TryGetValue(name, out found) && found != null) return found;
+            found = Build(name);
+            if (found != null) s_Found[name] = found;
+            return found;
+        }
+
+        private static Shader Build(string name)
+        {
+            Color white = new Color(1f, 1f, 1f, 1f);
+            Shader s;
+            switch (name)
+            {
+                case "Standard":
+                    s = new Shader();
+                    s.ColorDefaults["_Color"] = white;
+                    s.TextureNames.Add("_MainTex");
+                    s.ColorDefaults["_EmissionColor"] = new Color(0f, 0f, 0f, 1f);
+                    s.TextureNames.Add("_EmissionMap");
+                    break;
+                case "Sprites/Default":
+                    s = new Shader();
+                    s.ColorDefaults["_Color"] = white;
+                    s.TextureNames.Add("_MainTex");
+                    break;
+                default:
+                    return null;
+            }
+            s.name = name;
+            return s;
+        }
+
+        internal bool Declares(string property)
+        {
+            return property != null && (ColorDefaults.ContainsKey(property) || TextureNames.Contains(property)
+                || FloatDefaults.ContainsKey(property));
+        }
+    }
+
+    // Property values by name; HasProperty answers from the shader.
+    public class Material : Object
+    {
+        private Shader m_Shader;
+        private Dictionary<string, Color> m_Colors = new Dictionary<string, Color>();
+        private Dictionary<string, Texture> m_Textures = new Dictionary<string, Texture>();
+        private Dictionary<string, float> m_Floats = new Dictionary<string, float>();
+        private HashSet<string> m_Keywords = new HashSet<string>();
+
+        public Material(Shader shader)
+        {
+            if (shader == null) throw new ArgumentNullException("shader");
+            this.shader = shader;
+        }
+
+        // A copy of the source's shader, name and every property value and keyword.
+        public Material(Material source)
+        {
+            if (source == null) throw new ArgumentNullException("source");
+            name = source.name;
+            m_Shader = source.m_Shader;
+            m_Colors = new Dictionary<string, Color>(source.m_Colors);
+            m_Textures = new Dictionary<string, Texture>(source.m_Textures);
+            m_Floats = new Dictionary<string, float>(source.m_Floats);
+            m_Keywords = new HashSet<string>(source.m_Keywords);
+        }
+
+        // Values already held are kept; the new shader's other properties get its defaults.
+        public Shader shader
+        {
+            get { return m_Shader; }
+            set
+            {
+                m_Shader = value;
+                if (value == null) return;
+                foreach (KeyValuePair<string, Color> c in value.ColorDefaults)
+                {
+                    if (!m_Colors.ContainsKey(c.Key)) m_Colors[c.Key] = c.Value;
+                }
+                foreach (string t in value.TextureNames)
+                {
+                    if (!m_Textures.ContainsKey(t)) m_Textures[t] = null;
+                }
+                foreach (KeyValuePair<string, float> f in value.FloatDefaults)
+                {
+                    if (!m_Floats.ContainsKey(f.Key)) m_Floats[f.Key] = f.Value;
+                }
+            }
+        }
+
+        public Color color
+        {
+            get { return GetColor("_Color"); }
+            set { SetColor("_Color", value); }
+        }
+
+        public Texture mainTexture
+        {
+            get { return GetTexture("_MainTex"); }
+            set { SetTexture("_MainTex", value); }
+        }
+
+        public bool HasProperty(string name)
+        {
+            return m_Shader != null && m_Shader.Declares(name);
+        }
+
+        public Color GetColor(string name)
+        {
+            Color c;
+            return name != null && m_Colors.TryGetValue(name, out c) ? c : default(Color);
+        }
+
+        public void SetColor(string name, Color value)
+        {
+            if (name != null) m_Colors[name] = value;
+        }
+
+        public Texture GetTexture(string name)
+        {
+            Texture t;
+            return name != null && m_Textures.TryGetValue(name, out t) ? t : null;
+        }
+
+        public void SetTexture(string name, Texture value)
+        {
+            if (name != null) m_Textures[name] = value;
+        }
+
+        public float GetFloat(string name)
+        {
+            float f;
+            return name != null && m_Floats.TryGetValue(name, out f) ? f : 0f;
+        }
+
+        public void SetFloat(string name, float value)
+        {
+            if (name != null) m_Floats[name] = value;
+        }
+
+        public void EnableKeyword(string keyword)
+        {
+            if (keyword != null) m_Keywords.Add(keyword);
+        }
+
+        public void DisableKeyword(string keyword)
+        {
+            if (keyword != null) m_Keywords.Remove(keyword);
+        }
+
+        public bool IsKeywordEnabled(string keyword)
+        {
+            return keyword != null && m_Keywords.Contains(keyword);
+        }
+
+        public string[] shaderKeywords
+        {
+            get { return new List<string>(m_Keywords).ToArray(); }
+            set { m_Keywords = new HashSet<string>(value ?? new string[0]); }
+        }
+
+        internal override Object CloneSelf()
+        {
+            return new Material(this);
+        }
+    }
+
+    // Per-renderer overrides of material values.
+    public sealed class MaterialPropertyBlock
+    {
+        private readonly Dictionary<string, Color> m_Colors = new Dictionary<string, Color>();
+        private readonly Dictionary<string, float> m_Floats = new Dictionary<string, float>();
+        private readonly Dictionary<string, Texture> m_Textures = new Dictionary<string, Texture>();
+
+        public bool isEmpty
+        {
+            get { return m_Colors.Count == 0 && m_Floats.Count == 0 && m_Textures.Count == 0; }
+        }
+
+        public void Clear()
+        {
+            m_Colors.Clear();
+            m_Floats.Clear();
+            m_Textures.Clear();
+        }
+
+        public void SetColor(string name, Color value)
+        {
+            m_Colors[name] = value;
+        }
+
+        public Color GetColor(string name)
+        {
+            Color c;
+            return m_Colors.TryGetValue(name, out c) ? c : default(Color);
+        }
+
+        public void SetFloat(string name, float value)
+        {
+            m_Floats[name] = value;
+        }
+
+        public float GetFloat(string name)
+        {
+            float f;
+            return m_Floats.TryGetValue(name, out f) ? f : 0f;
+        }
+
+        public void SetTexture(string name, Texture value)
+        {
+            m_Textures[name] = value;
+        }
+
+        public Texture GetTexture(string name)
+        {
+            Texture t;
+            return m_Textures.TryGetValue(name, out t) ? t : null;
+        }
+
+        internal void CopyFrom(MaterialPropertyBlock other)
+        {
+            Clear();
+            if (other == null) return;
+            foreach (KeyValuePair<string, Color> c in other.m_Colors) m_Colors[c.Key] = c.Value;
+            foreach (KeyValuePair<string, float> f in other.m_Floats) m_Floats[f.Key] = f.Value;
+            foreach (KeyValuePair<string, Texture> t in other.m_Textures) m_Textures[t.Key] = t.Value;
+        }
+    }
+
+    public class Texture : Object
+    {
+        protected Texture()
+        {
+        }
+
+        public virtual int width
+        {
+            get { return 0; }
+        }
+
+        public virtual int height
+        {
+            get { return 0; }
+        }
+    }
+
+    public class Texture2D : Texture
+    {
+        private int m_Width;
+        private int m_Height;
+
+        public Texture2D(int width, int height)
+        {
+            m_Width = width;
+            m_Height = height;
+        }
+
+        public override int width
+        {
+            get { return m_Width; }
+        }
+
+        public override int height
+        {
+            get { return m_Height; }
+        }
+
+        internal override Object CloneSelf()
+        {
+            return new Texture2D(m_Width, m_Height);
+        }
+    }
+
+    // Geometry is not kept; a mesh is its name and bounds.
+    public sealed class Mesh : Object
+    {
+        private Bounds m_Bounds;
+
+        public Mesh()
+        {
+        }
+
+        public Bounds bounds
+        {
+            get { return m_Bounds; }
+            set { m_Bounds = value; }
+        }
+
+        internal override Object CloneSelf()
+        {
+            Mesh m = new Mesh();
+            m.m_Bounds = m_Bounds;
+            return m;
+        }
+    }
+
+    public sealed class MeshFilter : Component
+    {
+        private Mesh m_Mesh;
+        [NonSerialized] private Mesh m_Instance;
+
+        public Mesh sharedMesh
+        {
+            get { return m_Mesh; }
+            set { m_Mesh = value; }
+        }
+
+        // The first read makes this filter's own copy of the mesh and returns it after.
+        public Mesh mesh
+        {
+            get
+            {
+                if (m_Mesh == null) return null;
+                if (m_Instance == null || m_Mesh != m_Instance)
+                {
+                    Mesh copy = (Mesh)m_Mesh.CloneSelf();
+                    copy.name = m_Mesh.name + " Instance";
+                    m_Instance = copy;
+                    m_Mesh = copy;
+                }
+                return m_Mesh;
+            }
+            set
+            {
+                m_Mesh = value;
+                m_Instance = value;
+            }
+        }
+    }
+
+    // ---------------------------------------------------------------- renderers
+
+    public class Renderer : Component
+    {
+        private bool m_Enabled = true;
+        private Material[] m_Materials = new Material[0];
+        // Materials this renderer made for itself through .material(s); clones make their own.
+        [NonSerialized] private List<Material> m_Own = new List<Material>();
+        [NonSerialized] private MaterialPropertyBlock m_Block;
+
+        public bool enabled
+        {
+            get { return m_Enabled; }
+            set { m_Enabled = value; }
+        }
+
+        // The first material slot.
+        public Material sharedMaterial
+        {
+            get { return m_Materials.Length > 0 ? m_Materials[0] : null; }
+            set
+            {
+                if (m_Materials.Length == 0) m_Materials = new Material[1];
+                m_Materials[0] = value;
+            }
+        }
+
+        // A copy of the slots; setting copies the array in.
+        public Material[] sharedMaterials
+        {
+            get { return (Material[])m_Materials.Clone(); }
+            set { m_Materials = value != null ? (Material[])value.Clone() : new Material[0]; }
+        }
+
+        // The first read makes this renderer's own copy ("<name> (Instance)") and returns it after.
+        public Material material
+        {
+            get
+            {
+                if (m_Materials.Length == 0 || m_Materials[0] == null) return null;
+                return OwnAt(0);
+            }
+            set { sharedMaterial = value; }
+        }
+
+        public Material[] materials
+        {
+            get
+            {
+                Material[] result = new Material[m_Materials.Length];
+                for (int i = 0; i < m_Materials.Length; i++)
+                    result[i] = m_Materials[i] != null ? OwnAt(i) : null;
+                return result;
+            }
+            set { sharedMaterials = value; }
+        }
+
+        private Material OwnAt(int i)
+        {
+            Material m = m_Materials[i];
+            if (m_Own.Contains(m)) return m;
+            Material copy = new Material(m);
+            copy.name = m.name + " (Instance)";
+            m_Own.Add(copy);
+            m_Materials[i] = copy;
+            return copy;
+        }
+
+        public void SetPropertyBlock(MaterialPropertyBlock properties)
+        {
+            if (properties == null)
+            {
+                m_Block = null;
+                return;
+            }
+            if (m_Block == null) m_Block = new MaterialPropertyBlock();
+            m_Block.CopyFrom(properties);
+        }
+
+        public void GetPropertyBlock(MaterialPropertyBlock dest)
+        {
+            if (dest == null) throw new ArgumentNullException("dest");
+            dest.CopyFrom(m_Block);
+        }
+
+        public bool HasPropertyBlock()
+        {
+            return m_Block != null && !m_Block.isEmpty;
+        }
+    }
+
+    public class MeshRenderer : Renderer
+    {
+    }
+
+    public class SkinnedMeshRenderer : Renderer
+    {
+        private Mesh m_Mesh;
+
+        public Mesh sharedMesh
+        {
+            get { return m_Mesh; }
+            set { m_Mesh = value; }
+        }
+    }
+
+    public sealed class SpriteRenderer : Renderer
+    {
+        private Color m_Color = new Color(1f, 1f, 1f, 1f);
+
+        public Color color
+        {
+            get { return m_Color; }
+            set { m_Color = value; }
+        }
+    }
+
+    // The points follow positionCount (new ones are zero, extra ones dropped).
+    public sealed class LineRenderer : Renderer
+    {
+        private Vector3[] m_Positions = { new Vector3(0f, 0f, 0f), new Vector3(0f, 0f, 1f) };
+        private bool m_UseWorldSpace = true;
+        private float m_StartWidth = 1f;
+        private float m_EndWidth = 1f;
+        private Color m_StartColor = new Color(1f, 1f, 1f, 1f);
+        private Color m_EndColor = new Color(1f, 1f, 1f, 1f);
+        private int m_NumCapVertices;
+        private int m_NumCornerVertices;
+
+        public int positionCount
+        {
+            get { return m_Positions.Length; }
+            set { Array.Resize(ref m_Positions, Math.Max(0, value)); }
+        }
+
+        public void SetPosition(int index, Vector3 position)
+        {
+            if (index < 0 || index >= m_Positions.Length)
+            {
+                Debug.LogError("LineRenderer.SetPosition index out of bounds!");
+                return;
+            }
+            m_Positions[index] = position;
+        }
+
+        public Vector3 GetPosition(int index)
+        {
+            if (index < 0 || index >= m_Positions.Length)
+            {
+                Debug.LogError("LineRenderer.GetPosition index out of bounds!");
+                return Vector3.zero;
+            }
+            return m_Positions[index];
+        }
+
+        public void SetPositions(Vector3[] positions)
+        {
+            if (positions == null) return;
+            for (int i = 0; i < positions.Length && i < m_Positions.Length; i++) m_Positions[i] = positions[i];
+        }
+
+        public int GetPositions(Vector3[] positions)
+        {
+            if (positions == null) return 0;
+            int n = Math.Min(positions.Length, m_Positions.Length);
+            Array.Copy(m_Positions, positions, n);
+            return n;
+        }
+
+        public bool useWorldSpace
+        {
+            get { return m_UseWorldSpace; }
+            set { m_UseWorldSpace = value; }
+        }
+
+        public float startWidth
+        {
+            get { return m_StartWidth; }
+            set { m_StartWidth = value; }
+        }
+
+        public float endWidth
+        {
+            get { return m_EndWidth; }
+            set { m_EndWidth = value; }
+        }
+
+        public Color startColor
+        {
+            get { return m_StartColor; }
+            set { m_StartColor = value; }
+        }
+
+        public Color endColor
+        {
+            get { return m_EndColor; }
+            set { m_EndColor = value; }
+        }
+
+        public int numCapVertices
+        {
+            get { return m_NumCapVertices; }
+            set { m_NumCapVertices = Math.Max(0, value); }
+        }
+
+        public int numCornerVertices
+        {
+            get { return m_NumCornerVertices; }
+            set { m_NumCornerVertices = Math.Max(0, value); }
+        }
+    }
+
+    public sealed class TrailRenderer : Renderer
+    {
+        private float m_Time = 5f;
+        private float m_StartWidth = 1f;
+        private float m_EndWidth = 1f;
+        private Color m_StartColor = new Color(1f, 1f, 1f, 1f);
+        private Color m_EndColor = new Color(1f, 1f, 1f, 1f);
+        private float m_MinVertexDistance = 0.1f;
+        private bool m_Autodestruct;
+        private bool m_Emitting = true;
+
+        public float time
+        {
+            get { return m_Time; }
+            set { m_Time = value; }
+        }
+
+        public float startWidth
+        {
+            get { return m_StartWidth; }
+            set { m_StartWidth = value; }
+        }
+
+        public float endWidth
+        {
+            get { return m_EndWidth; }
+            set { m_EndWidth = value; }
+        }
+
+        public Color startColor
+        {
+            get { return m_StartColor; }
+            set { m_StartColor = value; }
+        }
+
+        public Color endColor
+        {
+            get { return m_EndColor; }
+            set { m_EndColor = value; }
+        }
+
+        public float minVertexDistance
+        {
+            get { return m_MinVertexDistance; }
+            set { m_MinVertexDistance = value; }
+        }
+
+        public bool autodestruct
+        {
+            get { return m_Autodestruct; }
+            set { m_Autodestruct = value; }
+        }
+
+        public bool emitting
+        {
+            get { return m_Emitting; }
+            set { m_Emitting = value; }
+        }
+
+        public void Clear()
+        {
+        }
+    }
+
+    public enum ParticleSystemScalingMode
+    {
+        Hierarchy = 0,
+        Local = 1,
+        Shape = 2,
+    }
+
+    // No particles; the system holds its settings. main is a view that writes through.
+    public sealed class ParticleSystem : Component
+    {
+        private ParticleSystemScalingMode m_ScalingMode = ParticleSystemScalingMode.Local;
+
+        public MainModule main
+        {
+            get { return new MainModule(this); }
+        }
+
+        public struct MainModule
+        {
+            private readonly ParticleSystem m_System;
+
+            internal MainModule(ParticleSystem system)
+            {
+                m_System = system;
+            }
+
+            public ParticleSystemScalingMode scalingMode
+            {
+                get { return m_System.m_ScalingMode; }
+                set { m_System.m_ScalingMode = value; }
+            }
+        }
+    }
+
+    public sealed class ParticleSystemRenderer : Renderer
+    {
+    }
+}
