@@ -21,6 +21,8 @@ namespace WeaponFramework.Tests
     {
         public static string Root { get; private set; }
         public static readonly LogCapture Log = new LogCapture();
+        /// <summary>What was logged while loading and building, before any test ran.</summary>
+        public static List<string> StartLines { get; private set; }
 
         public GameFixture()
         {
@@ -31,6 +33,7 @@ namespace WeaponFramework.Tests
             Chainloader.Load(typeof(Plugin), typeof(TestMod));
             World.Build();
             EngineHost.Frames(2);
+            StartLines = new List<string>(Log.Lines);
         }
     }
 
