@@ -61,6 +61,7 @@ namespace WeaponFramework
                 }
             held.Clear();
             pending = false;
+            steps = 0;
             until = 0f;
         }
 

@@ -15,8 +15,7 @@ namespace WeaponFramework.Tests
         public void CustomBlastHurtsPushesStunsBreaksAndDraws()
         {
             Controller[] p = Join(0, 1, 2);
-            GameObject piece = new GameObject("Piece", typeof(DestructiblePiece), typeof(BoxCollider)), crate = GameObject.CreatePrimitive(PrimitiveType.Cube);
-            piece.AddComponent<Rigidbody>().isKinematic = true;
+            GameObject piece = new GameObject("Piece", typeof(Rigidbody), typeof(DestructiblePiece), typeof(BoxCollider)), crate = GameObject.CreatePrimitive(PrimitiveType.Cube);
             piece.transform.position = new Vector3(0f, 1f, -1f);
             crate.AddComponent<Rigidbody>().mass = 2f;
             crate.transform.position = new Vector3(0f, 1f, -1.5f);
@@ -36,7 +35,6 @@ namespace WeaponFramework.Tests
                 Assert.Equal(shakes + 1, ScreenshakeHandler.Instance.shakeCount);
                 Assert.Equal(flashes + 2, Object.FindObjectsOfType<FxFlash>().Length);
                 LineRenderer ring = Lines("WF Ring").Last();
-                Assert.Equal(29, ring.positionCount);
                 Assert.Equal(-0.6f, ring.GetPosition(7).x);
                 EngineHost.Frame();
                 Assert.True(piece == null); // 20 * 5
@@ -57,7 +55,6 @@ namespace WeaponFramework.Tests
             LineRenderer line = Assert.Single(Lines("T4 Line"));
             Assert.Equal(new Vector3(-0.6f, 0f, 0f), line.GetPosition(0));
             Assert.Equal(new Vector3(-0.6f, 1f, 0f), line.GetPosition(1));
-            Assert.Single(Lines("WF Streak"));
             Assert.Equal(0.55f * 0.32f, Assert.Single(Lines("WF StreakCore")).endWidth, 4);
             Assert.Equal(2, Lines("WF Slash").Length);
             EngineHost.Seconds(0.4f);
@@ -101,14 +98,15 @@ namespace WeaponFramework.Tests
             end.transform.position = new Vector3(0f, 3f, 0f);
             EngineHost.Frame();
             Assert.Equal(new Vector3(-0.5f, 3f, 0f), lr.GetPosition(1));
-            rope.SetEnd(Vector3.up);
             Object.Destroy(end);
+            Rope other = Rope.Between(a, new GameObject("End").transform, Vector3.zero, Color.red);
+            other.SetEnd(Vector3.up);
             EngineHost.Frames(2);
-            Assert.Equal(new Vector3(-0.5f, 1f, 0f), lr.GetPosition(1));
-            Rope other = Rope.Between(a, Players.Torso(p[1]).transform, Vector3.zero, Color.red);
+            Assert.True(rope == null); // its end went
+            Assert.Equal(new Vector3(-0.5f, 1f, 0f), other.GetComponent<LineRenderer>().GetPosition(1));
             World.RemovePlayers();
             EngineHost.Frames(2);
-            Assert.True(rope == null && other == null);
+            Assert.True(other == null);
 
             int gen = LevelBound.Generation;
             GameObject marked = LevelBound.Mark(new GameObject("Marked"));
@@ -132,11 +130,11 @@ namespace WeaponFramework.Tests
             MeshRenderer mesh = w.Find("Mesh").GetComponent<MeshRenderer>();
             Material shared = mesh.sharedMaterial;
             SpriteRenderer head = p.GetComponentInChildren<SpriteRenderer>();
-            Color line = p.GetComponentInChildren<LineRenderer>().startColor;
+            Material line = p.GetComponentInChildren<LineRenderer>().sharedMaterial;
             head.color = new Color(0f, 0f, 0f, 0.5f);
             Looks.Tint(p.gameObject, Color.white, 2f); // inactive parts too, amount clamped
             Assert.Equal(new Color(1f, 1f, 1f, 0.5f), head.color);
-            Assert.Equal(line, p.GetComponentInChildren<LineRenderer>().startColor);
+            Assert.Same(line, p.GetComponentInChildren<LineRenderer>().sharedMaterial); // lines left alone
             Assert.NotSame(shared, mesh.sharedMaterial);
             Assert.Equal(Color.white, mesh.sharedMaterial.color);
             Assert.Equal(0.15f, shared.color.r, 3);

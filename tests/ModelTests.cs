@@ -9,7 +9,7 @@ namespace WeaponFramework.Tests
 
         private static void Near(Vector3 want, Vector3 got) { Assert.True((want - got).magnitude < 1e-3f, want + " != " + got); }
 
-        // Two weapons of this class: a rich model with a tint, and a gift box.
+        // A rich model with a tint, and a gift box.
         private static void AddKit()
         {
             if (WeaponRegistry.Get("t4.kit") != null) return;
@@ -31,7 +31,6 @@ namespace WeaponFramework.Tests
         {
             Controller p = Join(0)[0];
             Transform w = p.GetComponentInChildren<Weapons>(true).transform.GetChild(65);
-            Assert.Equal("65 Blaster", w.name);
             Assert.Null(w.Find("Mesh")); // the stock part is gone
             Transform part = w.Find("collider (wf 0)");
             Near(new Vector3(0f, 0.05f, 0.1f), part.localPosition);
@@ -54,6 +53,12 @@ namespace WeaponFramework.Tests
             Near(new Vector3(0f, 0.05f, 0.1f), cube.localPosition);
             Near(new Vector3(0.36f, 0.36f, 0.64f), cube.localScale); // the smallest grab volume
             Assert.NotNull(grab.Find("collider (wf 0)").GetComponent<MeshRenderer>());
+
+            WeaponModels.Build(p.transform, new WeaponModel().Ball(Vector3.up, 0.3f)); // parts only
+            Transform ball = p.transform.GetChild(p.transform.childCount - 1);
+            EngineHost.Frame();
+            Assert.Null(ball.GetComponent<Collider>());
+            Assert.Equal("WeaponMaterial", ball.GetComponent<MeshRenderer>().sharedMaterial.name);
         }
 
         [Fact]

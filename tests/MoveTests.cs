@@ -14,11 +14,11 @@ namespace WeaponFramework.Tests
         public void HitsFindPlayersPartsGuardsAndPieces()
         {
             Controller[] p = Join(0, 1, 2);
-            Vector3 from = Players.Center(p[0]);
-            var line = Hits.AlongLine(p[0], from, from + Vector3.forward * 5f, 0.3f);
+            Vector3 from = Players.Center(p[0]), to = from + Vector3.forward * 5f;
+            var line = Hits.AlongLine(p[0], from, to, 0.3f);
             Assert.Equal(p[1], Assert.Single(line).Victim);
             Assert.Same(Players.Torso(p[1]).GetComponent<BodyPart>(), line[0].Part);
-            Assert.Equal(2, Hits.AlongLine(p[0], from, from + Vector3.forward * 5f, 0.3f, true).Count);
+            Assert.Equal(2, Hits.AlongLine(p[0], from, to, 0.3f, true).Count);
             // Nearest part: a leg; the head moves to the torso close by.
             Vector3 leg = p[1].transform.position + new Vector3(0f, 0.2f, -0.15f);
             Assert.Equal("LeftLeg", Assert.Single(Hits.InRadius(p[0], leg, 0.1f)).Part.name);
@@ -102,6 +102,13 @@ namespace WeaponFramework.Tests
             Assert.Equal(RigidbodyConstraints.FreezeAll, Players.Hip(p[0]).constraints);
             Moves.Release(p[0]);
             Assert.Equal(RigidbodyConstraints.None, torso.constraints);
+            Moves.Hang(p[0], 1f);
+            EngineHost.Frame();
+            Moves.Release(p[0]); // released while still waiting: the next hang waits its two steps again
+            Moves.Hang(p[0], 1f);
+            EngineHost.Frame();
+            Assert.Equal(RigidbodyConstraints.None, torso.constraints);
+            Moves.Release(p[0]);
             Moves.Hang(p[0], 0.1f);
             EngineHost.Seconds(0.15f);
             Assert.False(Moves.IsHanging(p[0]));
@@ -133,10 +140,11 @@ namespace WeaponFramework.Tests
             Assert.Equal(2, p[1].GetComponents<DamageOverTime>().Length);
             EngineHost.Seconds(1f);
             Assert.Equal(100f - 4 * 5f - 4 * 1f, Health(p[1]), 3); // 0.25 a second every 0.25 s
-            Assert.False(Status.IsBurning(p[1]));
             Status.Burn(p[1], p[0], 20f, 5f);
             EngineHost.Frames(2); // a tick of each
             Status.Extinguish(p[1]);
+            EngineHost.Frame();
+            Assert.False(Status.IsBurning(p[1]));
             World.LoadLevel(); // ends the poison
             EngineHost.Seconds(1f);
             Assert.Equal(100f - 5 * 5f - 5 * 1f, Health(p[1]), 3);

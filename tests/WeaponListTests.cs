@@ -40,7 +40,7 @@ namespace WeaponFramework.Tests
                 WeaponInfo pistol = WeaponRegistry.GetByIndex(0), snake = WeaponRegistry.GetByIndex(24);
                 Assert.Equal(("vanilla.pistol", "PEASHOOTER", "pistols"), (pistol.Id, pistol.Name, pistol.Category));
                 Assert.Equal(("vanilla.snakegun", "SNAKE GUN", "snake"), (snake.Id, snake.Name, snake.Category));
-                Assert.Null(WeaponRegistry.GetByIndex(46)); // the Special row isn't read
+                Assert.Null(WeaponRegistry.GetByIndex(54)); // the Special row isn't read (no test claims #54)
                 Assert.Equal("testarms", WeaponRegistry.Get("vanilla.uzi").Category);
                 Assert.Equal(3, WeaponRegistry.Get("vanilla.ak47").DefaultTickets);
 
