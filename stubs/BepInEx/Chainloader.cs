@@ -46,7 +46,6 @@ namespace BepInEx.Bootstrap
                 var info = new PluginInfo
                 {
                     Metadata = metadata,
-                    Dependencies = BepInDependency.Of(type),
                     Location = type.Assembly.Location
                 };
                 // Recorded before the component is made, so the plug-in finds its record.

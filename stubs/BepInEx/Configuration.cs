@@ -43,16 +43,6 @@ namespace BepInEx.Configuration
         public static ConfigDescription Empty { get; } = new ConfigDescription("");
     }
 
-    public sealed class SettingChangedEventArgs : EventArgs
-    {
-        public ConfigEntryBase ChangedSetting { get; }
-
-        public SettingChangedEventArgs(ConfigEntryBase changedSetting)
-        {
-            ChangedSetting = changedSetting;
-        }
-    }
-
     public abstract class ConfigEntryBase
     {
         public ConfigFile ConfigFile { get; }
@@ -90,7 +80,7 @@ namespace BepInEx.Configuration
             ConfigFile.OnSettingChanged(sender, this);
         }
 
-        internal abstract void RaiseSettingChanged(object sender, SettingChangedEventArgs args);
+        internal abstract void RaiseSettingChanged(object sender);
     }
 
     public sealed class ConfigEntry<T> : ConfigEntryBase
@@ -128,13 +118,11 @@ namespace BepInEx.Configuration
             value = loaded;
         }
 
-        internal override void RaiseSettingChanged(object sender, SettingChangedEventArgs args)
+        internal override void RaiseSettingChanged(object sender)
         {
             var handler = SettingChanged;
-            if (handler != null) handler(sender, args);
+            if (handler != null) handler(sender, EventArgs.Empty);
         }
-
-        public override string ToString() => Definition + " = " + GetSerializedValue();
     }
 
     public class ConfigFile
@@ -148,15 +136,8 @@ namespace BepInEx.Configuration
         private bool reloading;
 
         public string ConfigFilePath { get; }
-        public bool SaveOnConfigSet { get; set; } = true;
+        public bool SaveOnConfigSet { get; } = true;
         public BepInPlugin OwnerMetadata { get; }
-
-        public event EventHandler<SettingChangedEventArgs> SettingChanged;
-        public event EventHandler ConfigReloaded;
-
-        public ConfigFile(string configPath, bool saveOnInit) : this(configPath, saveOnInit, null)
-        {
-        }
 
         public ConfigFile(string configPath, bool saveOnInit, BepInPlugin ownerMetadata)
         {
@@ -167,36 +148,9 @@ namespace BepInEx.Configuration
             else if (saveOnInit) Save();
         }
 
-        public int Count
-        {
-            get { lock (ioLock) return entries.Count; }
-        }
-
-        public IEnumerable<ConfigDefinition> Keys
-        {
-            get { lock (ioLock) return order.ToArray(); }
-        }
-
-        public ConfigEntryBase this[ConfigDefinition key]
-        {
-            get { lock (ioLock) return entries[key]; }
-        }
-
-        public ConfigEntryBase this[string section, string key] => this[new ConfigDefinition(section, key)];
-
-        public bool ContainsKey(ConfigDefinition key)
-        {
-            lock (ioLock) return entries.ContainsKey(key);
-        }
-
         public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, string description)
         {
             return Bind(new ConfigDefinition(section, key), defaultValue, new ConfigDescription(description));
-        }
-
-        public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, ConfigDescription configDescription = null)
-        {
-            return Bind(new ConfigDefinition(section, key), defaultValue, configDescription);
         }
 
         // Takes the value already in the file (or the default), saves, and gives back the same
@@ -235,17 +189,6 @@ namespace BepInEx.Configuration
             }
         }
 
-        public bool TryGetEntry<T>(string section, string key, out ConfigEntry<T> entry)
-        {
-            lock (ioLock)
-            {
-                ConfigEntryBase found;
-                entries.TryGetValue(new ConfigDefinition(section, key), out found);
-                entry = found as ConfigEntry<T>;
-                return entry != null;
-            }
-        }
-
         // Reads the file again: bound settings take its values, the rest are kept for later binds.
         public void Reload()
         {
@@ -279,8 +222,6 @@ namespace BepInEx.Configuration
                     else orphans[def] = value;
                 }
             }
-            var handler = ConfigReloaded;
-            if (handler != null) handler(this, EventArgs.Empty);
         }
 
         public void Save()
@@ -330,18 +271,11 @@ namespace BepInEx.Configuration
             }
         }
 
-        // Saves (unless reloading or switched off), then tells the entry's and the file's listeners.
+        // Saves (unless reloading or switched off), then tells the entry's listeners.
         internal void OnSettingChanged(object sender, ConfigEntryBase entry)
         {
             if (!reloading && SaveOnConfigSet) Save();
-            var args = new SettingChangedEventArgs(entry);
-            try { entry.RaiseSettingChanged(sender, args); }
-            catch (Exception e) { BepInEx.Logging.Logger.LoaderLog.LogError(e); }
-            try
-            {
-                var handler = SettingChanged;
-                if (handler != null) handler(sender, args);
-            }
+            try { entry.RaiseSettingChanged(sender); }
             catch (Exception e) { BepInEx.Logging.Logger.LoaderLog.LogError(e); }
         }
     }

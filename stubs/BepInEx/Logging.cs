@@ -7,23 +7,18 @@ namespace BepInEx.Logging
     [Flags]
     public enum LogLevel
     {
-        None = 0,
-        Fatal = 1,
         Error = 2,
         Warning = 4,
-        Message = 8,
         Info = 16,
-        Debug = 32,
-        All = Fatal | Error | Warning | Message | Info | Debug
+        All = Error | Warning | Info
     }
 
-    public interface ILogSource : IDisposable
+    public interface ILogSource
     {
         string SourceName { get; }
-        event EventHandler<LogEventArgs> LogEvent;
     }
 
-    public interface ILogListener : IDisposable
+    public interface ILogListener
     {
         void LogEvent(object sender, LogEventArgs eventArgs);
     }
@@ -47,18 +42,12 @@ namespace BepInEx.Logging
             string source = Source != null ? Source.SourceName : "";
             return string.Format("[{0,-7}: {1}] {2}", Level, source, Data);
         }
-
-        public string ToStringLine()
-        {
-            return ToString() + Environment.NewLine;
-        }
     }
 
     // A named log source; every message goes to all of Logger.Listeners.
     public class ManualLogSource : ILogSource
     {
         public string SourceName { get; }
-        public event EventHandler<LogEventArgs> LogEvent;
 
         public ManualLogSource(string sourceName)
         {
@@ -68,44 +57,25 @@ namespace BepInEx.Logging
         public void Log(LogLevel level, object data)
         {
             var args = new LogEventArgs(data, level, this);
-            var handler = LogEvent;
-            if (handler != null)
-            {
-                try { handler(this, args); }
-                catch { }
-            }
             Logger.Dispatch(this, args);
         }
 
-        public void LogFatal(object data) { Log(LogLevel.Fatal, data); }
         public void LogError(object data) { Log(LogLevel.Error, data); }
         public void LogWarning(object data) { Log(LogLevel.Warning, data); }
-        public void LogMessage(object data) { Log(LogLevel.Message, data); }
         public void LogInfo(object data) { Log(LogLevel.Info, data); }
-        public void LogDebug(object data) { Log(LogLevel.Debug, data); }
-
-        public void Dispose()
-        {
-            Logger.Sources.Remove(this);
-        }
     }
 
     public static class Logger
     {
         private static readonly List<ILogListener> listeners = new List<ILogListener> { new ConsoleListener() };
-        private static readonly List<ILogSource> sources = new List<ILogSource>();
         private static ManualLogSource loaderLog;
 
         // Everything logged by any source reaches each of these.
         public static ICollection<ILogListener> Listeners => listeners;
 
-        public static ICollection<ILogSource> Sources => sources;
-
         public static ManualLogSource CreateLogSource(string sourceName)
         {
-            var source = new ManualLogSource(sourceName);
-            lock (sources) sources.Add(source);
-            return source;
+            return new ManualLogSource(sourceName);
         }
 
         // The loader's own messages ("BepInEx" source).
@@ -134,16 +104,12 @@ namespace BepInEx.Logging
     // Prints each event to the console: "[Info   : Weapon Framework] text".
     public class ConsoleListener : ILogListener
     {
-        public LogLevel DisplayedLevels { get; set; } = LogLevel.All;
+        public LogLevel DisplayedLevels { get; } = LogLevel.All;
 
         public void LogEvent(object sender, LogEventArgs eventArgs)
         {
             if ((eventArgs.Level & DisplayedLevels) == 0) return;
             Console.Out.WriteLine(eventArgs.ToString());
-        }
-
-        public void Dispose()
-        {
         }
     }
 }

@@ -1,6 +1,5 @@
 // Stand-in for the BepInEx mod loader: the plug-in base class, its attributes and its record.
 using System;
-using System.Collections.Generic;
 using System.IO;
 using BepInEx.Bootstrap;
 using BepInEx.Configuration;
@@ -37,26 +36,14 @@ namespace BepInEx
         [Flags]
         public enum DependencyFlags
         {
-            HardDependency = 1,
-            SoftDependency = 2
+            HardDependency = 1
         }
 
         public string DependencyGUID { get; protected set; }
-        public DependencyFlags Flags { get; protected set; }
-        public Version MinimumVersion { get; protected set; }
 
         public BepInDependency(string DependencyGUID, DependencyFlags Flags = DependencyFlags.HardDependency)
         {
             this.DependencyGUID = DependencyGUID;
-            this.Flags = Flags;
-            MinimumVersion = new Version();
-        }
-
-        public BepInDependency(string DependencyGUID, string MinimumDependencyVersion)
-            : this(DependencyGUID)
-        {
-            Version v;
-            MinimumVersion = Version.TryParse(MinimumDependencyVersion, out v) ? v : new Version();
         }
 
         internal static BepInDependency[] Of(Type type)
@@ -72,14 +59,8 @@ namespace BepInEx
     public class PluginInfo
     {
         public BepInPlugin Metadata { get; internal set; }
-        public IEnumerable<BepInDependency> Dependencies { get; internal set; }
         public string Location { get; internal set; }
         public BaseUnityPlugin Instance { get; internal set; }
-
-        public override string ToString()
-        {
-            return Metadata != null ? Metadata.Name + " " + Metadata.Version : "?";
-        }
     }
 
     // The base of every plug-in: its record, its log source and its config file.
@@ -106,7 +87,6 @@ namespace BepInEx
                 info = new PluginInfo
                 {
                     Metadata = metadata,
-                    Dependencies = BepInDependency.Of(GetType()),
                     Location = GetType().Assembly.Location,
                     Instance = this
                 };

@@ -9,11 +9,8 @@ using UnityEngine;
 public enum DamageType
 {
     Blunt,
-    Cut,
-    Punch,
     Fire,
-    Explosion,
-    Fall
+    Explosion
 }
 
 // One player's input actions, read from its own pad.
@@ -24,9 +21,6 @@ public class CharacterActions : PlayerActionSet
     public PlayerAction Left;
     public PlayerAction Right;
     public PlayerAction Jump;
-    public PlayerAction Up;
-    public PlayerAction Down;
-    public PlayerAction Start;
 
     public CharacterActions()
     {
@@ -35,9 +29,6 @@ public class CharacterActions : PlayerActionSet
         Left = CreatePlayerAction("Left");
         Right = CreatePlayerAction("Right");
         Jump = CreatePlayerAction("Jump");
-        Up = CreatePlayerAction("Up");
-        Down = CreatePlayerAction("Down");
-        Start = CreatePlayerAction("Start");
     }
 }
 
@@ -227,11 +218,8 @@ public class RigidbodySettings : MonoBehaviour
 // Sets its body's drag.
 public class DragHandler : MonoBehaviour
 {
-    public float drag = 1f;
-
     public void setDragNow(float d)
     {
-        drag = d;
         Rigidbody rb = GetComponent<Rigidbody>();
         if (rb != null) rb.drag = d;
     }

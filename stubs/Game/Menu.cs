@@ -12,14 +12,10 @@ using UnityEngine.UI;
 public class SelectableWeapon
 {
     public int Index;
-    public string Name;
-    public GameObject WeaponObject;
 
     public SelectableWeapon(int index, string name, GameObject weaponObject)
     {
         Index = index;
-        Name = name;
-        WeaponObject = weaponObject;
     }
 }
 
@@ -37,7 +33,6 @@ public class WeaponSelectionHandler : MonoBehaviour
 {
     public class SingleWeaponUI
     {
-        public string Name;
         public string Category;
         public byte WeaponIndex;
         public byte Rarity;
@@ -45,7 +40,6 @@ public class WeaponSelectionHandler : MonoBehaviour
 
         public SingleWeaponUI(string name, string category, byte weaponIndex, byte rarity)
         {
-            Name = name;
             Category = category;
             WeaponIndex = weaponIndex;
             Rarity = rarity;
@@ -55,13 +49,11 @@ public class WeaponSelectionHandler : MonoBehaviour
     public class WeaponCategoryUI
     {
         public string Category;
-        public byte Order;
         public bool IsActive = true;
 
         public WeaponCategoryUI(string category, byte order)
         {
             Category = category;
-            Order = order;
         }
     }
 

@@ -294,7 +294,7 @@ public static partial class World
         go.AddComponent<BodyPart>();
         if (radius > 0f) go.AddComponent<SphereCollider>().radius = radius;
         else go.AddComponent<BoxCollider>().size = size;
-        go.AddComponent<DragHandler>().drag = 1f;
+        go.AddComponent<DragHandler>();
         return go;
     }
 

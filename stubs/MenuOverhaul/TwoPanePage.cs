@@ -234,7 +234,6 @@ namespace MenuOverhaul
 
         public bool InList => inList;
         public int CursorCategory => cat;
-        public int CursorItem => inList ? item : -1;
 
         // The page's texts as lines: title, line, the category rows, the item rows (with their
         // right and value texts), the preview, the hints.

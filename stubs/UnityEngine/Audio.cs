@@ -1,5 +1,4 @@
-// Stand-in for the Unity engine: audio data only. A clip holds its samples; a source holds its
-// settings and plays nothing.
+// Stand-in for the Unity engine: audio data only. A clip holds its samples.
 using System;
 
 namespace UnityEngine
@@ -46,12 +45,6 @@ namespace UnityEngine
             get { return m_Frequency; }
         }
 
-        // Seconds.
-        public float length
-        {
-            get { return m_Frequency > 0 ? (float)m_Samples / m_Frequency : 0f; }
-        }
-
         // Interleaved values from frame offsetSamples on, wrapping round the end of the clip.
         public bool SetData(float[] data, int offsetSamples)
         {
@@ -77,85 +70,6 @@ namespace UnityEngine
             clip.m_Frequency = m_Frequency;
             clip.m_Data = (float[])m_Data.Clone();
             return clip;
-        }
-    }
-
-    // Holds its settings; Play and PlayOneShot make no sound.
-    public sealed class AudioSource : Behaviour
-    {
-        private AudioClip m_Clip;
-        private float m_Volume = 1f;
-        private float m_Pitch = 1f;
-        private bool m_Loop;
-        private bool m_PlayOnAwake = true;
-        private bool m_Mute;
-        private float m_SpatialBlend;
-        [NonSerialized] private bool m_Playing;
-
-        public AudioClip clip
-        {
-            get { return m_Clip; }
-            set { m_Clip = value; }
-        }
-
-        public float volume
-        {
-            get { return m_Volume; }
-            set { m_Volume = Math.Max(0f, Math.Min(1f, value)); }
-        }
-
-        public float pitch
-        {
-            get { return m_Pitch; }
-            set { m_Pitch = value; }
-        }
-
-        public bool loop
-        {
-            get { return m_Loop; }
-            set { m_Loop = value; }
-        }
-
-        public bool playOnAwake
-        {
-            get { return m_PlayOnAwake; }
-            set { m_PlayOnAwake = value; }
-        }
-
-        public bool mute
-        {
-            get { return m_Mute; }
-            set { m_Mute = value; }
-        }
-
-        public float spatialBlend
-        {
-            get { return m_SpatialBlend; }
-            set { m_SpatialBlend = value; }
-        }
-
-        // Set by Play, cleared by Stop (no clock runs a clip out).
-        public bool isPlaying
-        {
-            get { return m_Playing && m_Clip != null; }
-        }
-
-        public void Play()
-        {
-            m_Playing = true;
-        }
-
-        public void Stop()
-        {
-            m_Playing = false;
-        }
-
-        public void PlayOneShot(AudioClip clip)
-        {
-        }
-
-        public void PlayOneShot(AudioClip clip, float volumeScale)
-        {
         }
     }
 }

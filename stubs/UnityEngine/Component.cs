@@ -1,6 +1,5 @@
 // Stand-in for the Unity engine: Component and Behaviour.
 using System;
-using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -25,41 +24,18 @@ namespace UnityEngine
             set { if (m_GameObject != null) m_GameObject.name = value; }
         }
 
-        public string tag
-        {
-            get { return m_GameObject.tag; }
-            set { m_GameObject.tag = value; }
-        }
-
-        public bool CompareTag(string tag)
-        {
-            return m_GameObject.CompareTag(tag);
-        }
-
         // Engine hook: right after creation (gameObject set, no messages yet).
         internal virtual void OnAttached()
         {
         }
 
         public T GetComponent<T>() { return m_GameObject.GetComponent<T>(); }
-        public Component GetComponent(Type type) { return m_GameObject.GetComponent(type); }
-        public bool TryGetComponent<T>(out T component) { return m_GameObject.TryGetComponent(out component); }
         public T[] GetComponents<T>() { return m_GameObject.GetComponents<T>(); }
-        public void GetComponents<T>(List<T> results) { m_GameObject.GetComponents(results); }
-        public Component[] GetComponents(Type type) { return m_GameObject.GetComponents(type); }
         public T GetComponentInChildren<T>() { return m_GameObject.GetComponentInChildren<T>(false); }
         public T GetComponentInChildren<T>(bool includeInactive) { return m_GameObject.GetComponentInChildren<T>(includeInactive); }
-        public Component GetComponentInChildren(Type type) { return m_GameObject.GetComponentInChildren(type, false); }
-        public Component GetComponentInChildren(Type type, bool includeInactive) { return m_GameObject.GetComponentInChildren(type, includeInactive); }
         public T[] GetComponentsInChildren<T>() { return m_GameObject.GetComponentsInChildren<T>(false); }
         public T[] GetComponentsInChildren<T>(bool includeInactive) { return m_GameObject.GetComponentsInChildren<T>(includeInactive); }
-        public void GetComponentsInChildren<T>(bool includeInactive, List<T> result) { m_GameObject.GetComponentsInChildren(includeInactive, result); }
-        public void GetComponentsInChildren<T>(List<T> result) { m_GameObject.GetComponentsInChildren(false, result); }
-        public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) { return m_GameObject.GetComponentsInChildren(type, includeInactive); }
         public T GetComponentInParent<T>() { return m_GameObject.GetComponentInParent<T>(false); }
-        public T GetComponentInParent<T>(bool includeInactive) { return m_GameObject.GetComponentInParent<T>(includeInactive); }
-        public Component GetComponentInParent(Type type) { return m_GameObject.GetComponentInParent(type); }
-        public T[] GetComponentsInParent<T>(bool includeInactive = false) { return m_GameObject.GetComponentsInParent<T>(includeInactive); }
 
         // Destroy(component): OnDisable/OnDestroy, then it leaves its object.
         internal override void DestroyCore()
@@ -94,11 +70,6 @@ namespace UnityEngine
                 m_Enabled = value;
                 if (!m_Destroyed) SyncEnabled();
             }
-        }
-
-        public bool isActiveAndEnabled
-        {
-            get { return m_Enabled && m_GameObject != null && m_GameObject.m_ActiveInHierarchy; }
         }
 
         // The object became active in the hierarchy (or the component was added to an active one).

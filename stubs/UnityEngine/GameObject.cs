@@ -11,12 +11,7 @@ namespace UnityEngine
         [NonSerialized] internal bool m_ActiveSelf = true;
         [NonSerialized] internal bool m_ActiveInHierarchy;
         [NonSerialized] internal int m_Layer;
-        [NonSerialized] internal string m_Tag = "Untagged";
         [NonSerialized] private bool m_Dying;
-
-        public GameObject() : this("New Game Object")
-        {
-        }
 
         public GameObject(string name) : this(name, false, true)
         {
@@ -49,11 +44,6 @@ namespace UnityEngine
             get { return m_Transform; }
         }
 
-        public GameObject gameObject
-        {
-            get { return this; }
-        }
-
         public int layer
         {
             get { return m_Layer; }
@@ -62,17 +52,6 @@ namespace UnityEngine
                 if (value < 0 || value > 31) throw new ArgumentException("A game object can only be in one layer. The layer needs to be in the range [0...31]");
                 m_Layer = value;
             }
-        }
-
-        public string tag
-        {
-            get { return m_Tag; }
-            set { m_Tag = value ?? "Untagged"; }
-        }
-
-        public bool CompareTag(string tag)
-        {
-            return m_Tag == tag;
         }
 
         public bool activeSelf
@@ -213,12 +192,6 @@ namespace UnityEngine
             return null;
         }
 
-        public bool TryGetComponent<T>(out T component)
-        {
-            component = GetComponent<T>();
-            return component != null;
-        }
-
         public T[] GetComponents<T>()
         {
             List<T> found = new List<T>();
@@ -233,16 +206,6 @@ namespace UnityEngine
             {
                 if (components[i] is T found) results.Add(found);
             }
-        }
-
-        public Component[] GetComponents(Type type)
-        {
-            List<Component> found = new List<Component>();
-            for (int i = 0; i < components.Count; i++)
-            {
-                if (type.IsInstanceOfType(components[i])) found.Add(components[i]);
-            }
-            return found.ToArray();
         }
 
         public T GetComponentInChildren<T>()
@@ -265,25 +228,6 @@ namespace UnityEngine
             return default(T);
         }
 
-        public Component GetComponentInChildren(Type type)
-        {
-            return GetComponentInChildren(type, false);
-        }
-
-        public Component GetComponentInChildren(Type type, bool includeInactive)
-        {
-            if (!includeInactive && !m_ActiveInHierarchy) return null;
-            Component here = GetComponent(type);
-            if (here != null) return here;
-            List<Transform> kids = m_Transform.m_Children;
-            for (int i = 0; i < kids.Count; i++)
-            {
-                Component found = kids[i].m_GameObject.GetComponentInChildren(type, includeInactive);
-                if (found != null) return found;
-            }
-            return null;
-        }
-
         public T[] GetComponentsInChildren<T>()
         {
             return GetComponentsInChildren<T>(false);
@@ -294,17 +238,6 @@ namespace UnityEngine
             List<T> found = new List<T>();
             CollectInChildren(found, includeInactive);
             return found.ToArray();
-        }
-
-        public void GetComponentsInChildren<T>(bool includeInactive, List<T> result)
-        {
-            result.Clear();
-            CollectInChildren(result, includeInactive);
-        }
-
-        public void GetComponentsInChildren<T>(List<T> result)
-        {
-            GetComponentsInChildren(false, result);
         }
 
         private void CollectInChildren<T>(List<T> found, bool includeInactive)
@@ -318,18 +251,6 @@ namespace UnityEngine
             for (int i = 0; i < kids.Count; i++) kids[i].m_GameObject.CollectInChildren(found, includeInactive);
         }
 
-        public Component[] GetComponentsInChildren(Type type, bool includeInactive = false)
-        {
-            List<Component> all = new List<Component>();
-            CollectInChildren(all, includeInactive);
-            return all.FindAll(c => type.IsInstanceOfType(c)).ToArray();
-        }
-
-        public T GetComponentInParent<T>()
-        {
-            return GetComponentInParent<T>(false);
-        }
-
         // This object, then its parents; only active objects unless includeInactive.
         public T GetComponentInParent<T>(bool includeInactive)
         {
@@ -341,41 +262,6 @@ namespace UnityEngine
                 if (found != null) return found;
             }
             return default(T);
-        }
-
-        public Component GetComponentInParent(Type type)
-        {
-            for (Transform t = m_Transform; t != null; t = t.m_Parent)
-            {
-                if (!t.m_GameObject.m_ActiveInHierarchy) continue;
-                Component found = t.m_GameObject.GetComponent(type);
-                if (found != null) return found;
-            }
-            return null;
-        }
-
-        public T[] GetComponentsInParent<T>(bool includeInactive = false)
-        {
-            List<T> found = new List<T>();
-            for (Transform t = m_Transform; t != null; t = t.m_Parent)
-            {
-                GameObject go = t.m_GameObject;
-                if (!includeInactive && !go.m_ActiveInHierarchy) continue;
-                for (int i = 0; i < go.components.Count; i++)
-                {
-                    if (go.components[i] is T c) found.Add(c);
-                }
-            }
-            return found.ToArray();
-        }
-
-        public static GameObject Find(string name)
-        {
-            foreach (GameObject go in AllLive<GameObject>())
-            {
-                if (go.m_ActiveInHierarchy && go.name == name) return go;
-            }
-            return null;
         }
 
         // ---- destruction ----
@@ -416,19 +302,11 @@ namespace UnityEngine
 
     public class UnityException : Exception
     {
-        public UnityException() { }
         public UnityException(string message) : base(message) { }
     }
 
     public class MissingReferenceException : Exception
     {
-        public MissingReferenceException() { }
         public MissingReferenceException(string message) : base(message) { }
-    }
-
-    public class MissingComponentException : Exception
-    {
-        public MissingComponentException() { }
-        public MissingComponentException(string message) : base(message) { }
     }
 }

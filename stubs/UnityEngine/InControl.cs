@@ -29,16 +29,6 @@ namespace InControl
             get { return !state && changedFrame == UnityEngine.Time.frameCount; }
         }
 
-        public bool State
-        {
-            get { return state; }
-        }
-
-        public float Value
-        {
-            get { return state ? 1f : 0f; }
-        }
-
         // Host's part: the new state counts from the next frame.
         public virtual void SetState(bool pressed)
         {
@@ -63,26 +53,14 @@ namespace InControl
                 c.changedFrame = UnityEngine.Time.frameCount;
             }
         }
-
-        public static implicit operator bool(OneAxisInputControl control)
-        {
-            return control != null && control.state;
-        }
-
-        public static implicit operator float(OneAxisInputControl control)
-        {
-            return control == null ? 0f : control.Value;
-        }
     }
 
     public class InputControl : OneAxisInputControl
     {
         public InputDevice Device { get; private set; }
-        public string Handle { get; private set; }
 
         public InputControl(string handle, InputDevice device)
         {
-            Handle = handle;
             Device = device;
         }
 
@@ -96,21 +74,14 @@ namespace InControl
 
     public class PlayerAction : OneAxisInputControl
     {
-        public string Name { get; private set; }
-        public PlayerActionSet Owner { get; private set; }
-
         public PlayerAction(string name, PlayerActionSet owner)
         {
-            Name = name;
-            Owner = owner;
-            if (owner != null) owner.Actions.Add(this);
         }
     }
 
     public abstract class PlayerActionSet
     {
         public InputDevice Device { get; set; }
-        public List<PlayerAction> Actions { get; } = new List<PlayerAction>();
 
         protected PlayerAction CreatePlayerAction(string name)
         {
@@ -120,8 +91,6 @@ namespace InControl
 
     public class InputDevice
     {
-        public string Name { get; set; }
-
         public InputControl LeftTrigger { get; }
         public InputControl RightTrigger { get; }
         public InputControl Action1 { get; }
@@ -141,7 +110,6 @@ namespace InControl
 
         public InputDevice(string name)
         {
-            Name = name;
             LeftTrigger = new InputControl("Left Trigger", this);
             RightTrigger = new InputControl("Right Trigger", this);
             Action1 = new InputControl("A", this);

@@ -31,8 +31,6 @@ namespace UnityEngine
             StopAllCoroutines();
         }
 
-        public bool useGUILayout { get; set; }
-
         // ---- coroutines ----
 
         public Coroutine StartCoroutine(IEnumerator routine)
@@ -51,30 +49,6 @@ namespace UnityEngine
             return c;
         }
 
-        public Coroutine StartCoroutine(string methodName)
-        {
-            MethodInfo m = GetType().GetMethod(methodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null);
-            if (m == null || !typeof(IEnumerator).IsAssignableFrom(m.ReturnType))
-            {
-                Debug.LogError("Coroutine '" + methodName + "' couldn't be started!");
-                return null;
-            }
-            return StartCoroutine((IEnumerator)m.Invoke(this, null));
-        }
-
-        public void StopCoroutine(Coroutine routine)
-        {
-            if (routine == null || m_Coroutines == null) return;
-            if (m_Coroutines.Remove(routine)) routine.Stop();
-        }
-
-        public void StopCoroutine(IEnumerator routine)
-        {
-            if (routine == null || m_Coroutines == null) return;
-            Coroutine c = m_Coroutines.Find(x => x.Root == routine);
-            if (c != null) StopCoroutine(c);
-        }
-
         public void StopAllCoroutines()
         {
             if (m_Coroutines == null || m_Coroutines.Count == 0) return;
@@ -86,25 +60,6 @@ namespace UnityEngine
         internal void CoroutineEnded(Coroutine c)
         {
             if (m_Coroutines != null) m_Coroutines.Remove(c);
-        }
-
-        // ---- Invoke ----
-
-        public void Invoke(string methodName, float time)
-        {
-            StartCoroutine(InvokeLater(methodName, time));
-        }
-
-        private IEnumerator InvokeLater(string methodName, float time)
-        {
-            if (time > 0f) yield return new WaitForSeconds(time);
-            MethodInfo m = GetType().GetMethod(methodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null);
-            if (m != null) m.Invoke(this, null);
-        }
-
-        public static void print(object message)
-        {
-            Debug.Log(message);
         }
     }
 
@@ -207,102 +162,13 @@ namespace UnityEngine
         }
     }
 
-    public class YieldInstruction
-    {
-    }
-
-    public sealed class WaitForSeconds : YieldInstruction
-    {
-        internal readonly float m_Seconds;
-
-        public WaitForSeconds(float seconds)
-        {
-            m_Seconds = seconds;
-        }
-    }
-
-    public class WaitForSecondsRealtime : CustomYieldInstruction
-    {
-        private readonly float until;
-
-        public WaitForSecondsRealtime(float time)
-        {
-            until = Time.realtimeSinceStartup + time;
-        }
-
-        public override bool keepWaiting
-        {
-            get { return Time.realtimeSinceStartup < until; }
-        }
-    }
-
-    public sealed class WaitForEndOfFrame : YieldInstruction
-    {
-    }
-
-    public sealed class WaitForFixedUpdate : YieldInstruction
-    {
-    }
-
-    // A yield instruction that waits while keepWaiting is true.
-    public abstract class CustomYieldInstruction : IEnumerator
-    {
-        public abstract bool keepWaiting { get; }
-
-        public object Current
-        {
-            get { return null; }
-        }
-
-        public bool MoveNext()
-        {
-            return keepWaiting;
-        }
-
-        public virtual void Reset()
-        {
-        }
-    }
-
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        private readonly Func<bool> m_Predicate;
-
-        public WaitUntil(Func<bool> predicate)
-        {
-            m_Predicate = predicate;
-        }
-
-        public override bool keepWaiting
-        {
-            get { return !m_Predicate(); }
-        }
-    }
-
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        private readonly Func<bool> m_Predicate;
-
-        public WaitWhile(Func<bool> predicate)
-        {
-            m_Predicate = predicate;
-        }
-
-        public override bool keepWaiting
-        {
-            get { return m_Predicate(); }
-        }
-    }
-
     // A running coroutine: a stack of nested routines, resumed once a frame after Update.
-    public sealed class Coroutine : YieldInstruction
+    public sealed class Coroutine
     {
         internal static readonly List<Coroutine> running = new List<Coroutine>();
 
         internal readonly MonoBehaviour Owner;
-        internal readonly IEnumerator Root;
         private readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
-        private double resumeAt = double.NegativeInfinity;
         private Coroutine waitFor;
         private int lastStepFrame = -1;
         internal bool Done;
@@ -310,7 +176,6 @@ namespace UnityEngine
         internal Coroutine(MonoBehaviour owner, IEnumerator routine)
         {
             Owner = owner;
-            Root = routine;
             stack.Push(routine);
         }
 
@@ -324,7 +189,6 @@ namespace UnityEngine
         {
             if (Done) return;
             if (lastStepFrame >= Time.frameCount) return;
-            if (resumeAt > Time.timeD + Time.Tolerance) return;
             if (waitFor != null && !waitFor.Done) return;
             Step();
         }
@@ -333,7 +197,6 @@ namespace UnityEngine
         internal void Step()
         {
             lastStepFrame = Time.frameCount;
-            resumeAt = double.NegativeInfinity;
             waitFor = null;
             while (!Done)
             {
@@ -371,17 +234,12 @@ namespace UnityEngine
                     stack.Push(nested);
                     continue;
                 }
-                if (y is WaitForSeconds w)
-                {
-                    resumeAt = Time.timeD + w.m_Seconds;
-                    return;
-                }
                 if (y is Coroutine other)
                 {
                     if (!other.Done) waitFor = other;
                     return;
                 }
-                // null, WaitForEndOfFrame, WaitForFixedUpdate, anything else: next frame.
+                // null or anything else: next frame.
                 return;
             }
         }

@@ -18,7 +18,6 @@ namespace UnityEngine
         [NonSerialized] private readonly int m_InstanceID;
         [NonSerialized] internal bool m_Destroyed;
         [NonSerialized] internal bool m_DestroyPending;
-        [NonSerialized] internal bool m_DontDestroyOnLoad;
         [NonSerialized] private HideFlags m_HideFlags;
 
         public Object()
@@ -196,12 +195,9 @@ namespace UnityEngine
             obj.DestroyCore();
         }
 
+        // Scene loads tear nothing down here, so there is nothing to keep.
         public static void DontDestroyOnLoad(Object target)
         {
-            if (IsNull(target)) return;
-            GameObject go = target as GameObject ?? (target as Component)?.gameObject;
-            if (go != null) go.transform.root.gameObject.m_DontDestroyOnLoad = true;
-            else target.m_DontDestroyOnLoad = true;
         }
 
         // Runs the destroys due at the end of a frame (frame driver).
@@ -249,15 +245,6 @@ namespace UnityEngine
             return null;
         }
 
-        public static Object FindObjectOfType(Type type)
-        {
-            foreach (Object o in AllLiveOf(type))
-            {
-                if (IsFindable(o)) return o;
-            }
-            return null;
-        }
-
         public static T[] FindObjectsOfType<T>() where T : Object
         {
             List<T> found = new List<T>();
@@ -266,29 +253,6 @@ namespace UnityEngine
                 if (IsFindable(o)) found.Add(o);
             }
             return found.ToArray();
-        }
-
-        public static Object[] FindObjectsOfType(Type type)
-        {
-            List<Object> found = new List<Object>();
-            foreach (Object o in AllLiveOf(type))
-            {
-                if (IsFindable(o)) found.Add(o);
-            }
-            return found.ToArray();
-        }
-
-        internal static IEnumerable<Object> AllLiveOf(Type type)
-        {
-            foreach (Type t in Matching(type))
-            {
-                List<Object> list = byType[t];
-                int n = list.Count;
-                for (int i = 0; i < n && i < list.Count; i++)
-                {
-                    if (!list[i].m_Destroyed) yield return list[i];
-                }
-            }
         }
 
         private static bool IsFindable(Object o)
@@ -307,39 +271,9 @@ namespace UnityEngine
 
         // ---- cloning ----
 
-        public static Object Instantiate(Object original)
-        {
-            return Clone(original, null, false, false, Vector3.zero, Quaternion.identity);
-        }
-
-        public static Object Instantiate(Object original, Transform parent)
-        {
-            return Clone(original, parent, false, false, Vector3.zero, Quaternion.identity);
-        }
-
-        public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace)
-        {
-            return Clone(original, parent, instantiateInWorldSpace, false, Vector3.zero, Quaternion.identity);
-        }
-
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
-        {
-            return Clone(original, null, false, true, position, rotation);
-        }
-
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent)
-        {
-            return Clone(original, parent, false, true, position, rotation);
-        }
-
         public static T Instantiate<T>(T original) where T : Object
         {
             return (T)Clone(original, null, false, false, Vector3.zero, Quaternion.identity);
-        }
-
-        public static T Instantiate<T>(T original, Transform parent) where T : Object
-        {
-            return (T)Clone(original, parent, false, false, Vector3.zero, Quaternion.identity);
         }
 
         public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object
@@ -350,11 +284,6 @@ namespace UnityEngine
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
         {
             return (T)Clone(original, null, false, true, position, rotation);
-        }
-
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
-        {
-            return (T)Clone(original, parent, false, true, position, rotation);
         }
 
         // Non-engine objects (materials, meshes...) override this to copy themselves.
@@ -424,7 +353,6 @@ namespace UnityEngine
         {
             GameObject go = new GameObject(src.name, src.transform is RectTransform, src.activeSelf);
             go.m_Layer = src.m_Layer;
-            go.m_Tag = src.m_Tag;
             go.hideFlags = src.hideFlags;
             map[src] = go;
             srcs.Add(src);

@@ -10,7 +10,6 @@ namespace UnityEngine
     {
         UseGlobal = 0,
         Ignore = 1,
-        Collide = 2,
     }
 
     public enum ForceMode
@@ -18,7 +17,6 @@ namespace UnityEngine
         Force = 0,
         Impulse = 1,
         VelocityChange = 2,
-        Acceleration = 5,
     }
 
     [Flags]
@@ -31,8 +29,6 @@ namespace UnityEngine
         FreezeRotationX = 16,
         FreezeRotationY = 32,
         FreezeRotationZ = 64,
-        FreezePosition = 14,
-        FreezeRotation = 112,
         FreezeAll = 126,
     }
 
@@ -40,23 +36,17 @@ namespace UnityEngine
     {
         None = 0,
         Interpolate = 1,
-        Extrapolate = 2,
     }
 
     public enum CollisionDetectionMode
     {
         Discrete = 0,
         Continuous = 1,
-        ContinuousDynamic = 2,
-        ContinuousSpeculative = 3,
     }
 
     public enum PhysicMaterialCombine
     {
         Average = 0,
-        Multiply = 1,
-        Minimum = 2,
-        Maximum = 3,
     }
 
     // Surface values, held only.
@@ -66,50 +56,29 @@ namespace UnityEngine
         private float m_DynamicFriction = 0.6f;
         private float m_StaticFriction = 0.6f;
         private PhysicMaterialCombine m_BounceCombine = PhysicMaterialCombine.Average;
-        private PhysicMaterialCombine m_FrictionCombine = PhysicMaterialCombine.Average;
-
-        public PhysicMaterial()
-        {
-        }
-
-        public PhysicMaterial(string name)
-        {
-            this.name = name;
-        }
 
         public float bounciness
         {
             get { return m_Bounciness; }
-            set { m_Bounciness = value; }
         }
 
         public float dynamicFriction
         {
             get { return m_DynamicFriction; }
-            set { m_DynamicFriction = value; }
         }
 
         public float staticFriction
         {
             get { return m_StaticFriction; }
-            set { m_StaticFriction = value; }
         }
 
         public PhysicMaterialCombine bounceCombine
         {
             get { return m_BounceCombine; }
-            set { m_BounceCombine = value; }
-        }
-
-        public PhysicMaterialCombine frictionCombine
-        {
-            get { return m_FrictionCombine; }
-            set { m_FrictionCombine = value; }
         }
     }
 
-    // What a query found. Collider, point, normal and distance; transform and rigidbody follow
-    // from the collider.
+    // What a query found: collider, point, normal and distance.
     public struct RaycastHit
     {
         private Collider m_Collider;
@@ -133,35 +102,16 @@ namespace UnityEngine
         public Vector3 point
         {
             get { return m_Point; }
-            set { m_Point = value; }
         }
 
         public Vector3 normal
         {
             get { return m_Normal; }
-            set { m_Normal = value; }
         }
 
         public float distance
         {
             get { return m_Distance; }
-            set { m_Distance = value; }
-        }
-
-        // The rigid body's transform when the collider has one, else the collider's.
-        public Transform transform
-        {
-            get
-            {
-                Rigidbody body = rigidbody;
-                if (body != null) return body.transform;
-                return m_Collider != null ? m_Collider.transform : null;
-            }
-        }
-
-        public Rigidbody rigidbody
-        {
-            get { return m_Collider != null ? m_Collider.attachedRigidbody : null; }
         }
     }
 
@@ -183,13 +133,11 @@ namespace UnityEngine
         public bool isTrigger
         {
             get { return m_IsTrigger; }
-            set { m_IsTrigger = value; }
         }
 
         public PhysicMaterial sharedMaterial
         {
             get { return m_Material; }
-            set { m_Material = value; }
         }
 
         // The Rigidbody on this object or the nearest parent that has one.
@@ -203,18 +151,6 @@ namespace UnityEngine
                     if (body != null) return body;
                 }
                 return null;
-            }
-        }
-
-        // World-space axis-aligned box around the shape; empty when the collider is off.
-        public Bounds bounds
-        {
-            get
-            {
-                PhysicsShape s;
-                if (!enabled || !gameObject.activeInHierarchy || !GetShape(out s))
-                    return new Bounds(Vector3.zero, Vector3.zero);
-                return s.Aabb();
             }
         }
 
@@ -417,8 +353,6 @@ namespace UnityEngine
         private float m_AngularDrag = 0.05f;
         private bool m_UseGravity = true;
         private bool m_IsKinematic;
-        private bool m_DetectCollisions = true;
-        private float m_MaxAngularVelocity = 7f;
         private RigidbodyConstraints m_Constraints = RigidbodyConstraints.None;
         private RigidbodyInterpolation m_Interpolation = RigidbodyInterpolation.None;
         private CollisionDetectionMode m_CollisionDetectionMode = CollisionDetectionMode.Discrete;
@@ -460,19 +394,6 @@ namespace UnityEngine
         public bool isKinematic
         {
             get { return m_IsKinematic; }
-            set { m_IsKinematic = value; }
-        }
-
-        public bool detectCollisions
-        {
-            get { return m_DetectCollisions; }
-            set { m_DetectCollisions = value; }
-        }
-
-        public float maxAngularVelocity
-        {
-            get { return m_MaxAngularVelocity; }
-            set { m_MaxAngularVelocity = value; }
         }
 
         public RigidbodyConstraints constraints
@@ -561,22 +482,6 @@ namespace UnityEngine
             set { MoveKeepingChildBodies(value, transform.rotation, true, false); }
         }
 
-        public Quaternion rotation
-        {
-            get { return transform.rotation; }
-            set { MoveKeepingChildBodies(transform.position, value, false, true); }
-        }
-
-        public void MovePosition(Vector3 position)
-        {
-            this.position = position;
-        }
-
-        public void MoveRotation(Quaternion rot)
-        {
-            rotation = rot;
-        }
-
         public void ResetCenterOfMass()
         {
             m_CustomCenter = false;
@@ -588,28 +493,12 @@ namespace UnityEngine
             m_CustomTensorRotation = false;
         }
 
-        // Force and Impulse are divided by the mass; Acceleration and VelocityChange are taken as
+        // Force and Impulse are divided by the mass; VelocityChange is taken as
         // is. Every mode acts as one immediate change of velocity. Kinematic bodies ignore forces.
         public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force)
         {
             if (m_IsKinematic) return;
             m_Velocity += LinearChange(force, mode);
-        }
-
-        public void AddForce(float x, float y, float z, ForceMode mode = ForceMode.Force)
-        {
-            AddForce(new Vector3(x, y, z), mode);
-        }
-
-        public void AddRelativeForce(Vector3 force, ForceMode mode = ForceMode.Force)
-        {
-            AddForce(transform.rotation * force, mode);
-        }
-
-        public void AddTorque(Vector3 torque, ForceMode mode = ForceMode.Force)
-        {
-            if (m_IsKinematic) return;
-            m_AngularVelocity += AngularChange(torque, mode);
         }
 
         // The force at the centre of mass plus the torque of its arm from there.
@@ -638,16 +527,6 @@ namespace UnityEngine
             Vector3 away = centre - (explosionPosition - Vector3.up * upwardsModifier);
             if (away.sqrMagnitude < 1e-12f) return;
             m_Velocity += LinearChange(away.normalized * (explosionForce * scale), mode);
-        }
-
-        public void Sleep()
-        {
-            m_Velocity = Vector3.zero;
-            m_AngularVelocity = Vector3.zero;
-        }
-
-        public void WakeUp()
-        {
         }
 
         private Vector3 LinearChange(Vector3 force, ForceMode mode)
@@ -775,32 +654,16 @@ namespace UnityEngine
     public class ConstantForce : Behaviour
     {
         private Vector3 m_Force;
-        private Vector3 m_RelativeForce;
         private Vector3 m_Torque;
-        private Vector3 m_RelativeTorque;
 
         public Vector3 force
         {
             get { return m_Force; }
-            set { m_Force = value; }
-        }
-
-        public Vector3 relativeForce
-        {
-            get { return m_RelativeForce; }
-            set { m_RelativeForce = value; }
         }
 
         public Vector3 torque
         {
             get { return m_Torque; }
-            set { m_Torque = value; }
-        }
-
-        public Vector3 relativeTorque
-        {
-            get { return m_RelativeTorque; }
-            set { m_RelativeTorque = value; }
         }
     }
 
@@ -809,59 +672,15 @@ namespace UnityEngine
     {
         private Rigidbody m_ConnectedBody;
         private Vector3 m_Anchor;
-        private Vector3 m_ConnectedAnchor;
-        private Vector3 m_Axis = Vector3.right;
-        private bool m_AutoConfigureConnectedAnchor = true;
-        private float m_BreakForce = float.PositiveInfinity;
-        private float m_BreakTorque = float.PositiveInfinity;
-        private bool m_EnableCollision;
 
         public Rigidbody connectedBody
         {
             get { return m_ConnectedBody; }
-            set { m_ConnectedBody = value; }
         }
 
         public Vector3 anchor
         {
             get { return m_Anchor; }
-            set { m_Anchor = value; }
-        }
-
-        public Vector3 connectedAnchor
-        {
-            get { return m_ConnectedAnchor; }
-            set { m_ConnectedAnchor = value; }
-        }
-
-        public Vector3 axis
-        {
-            get { return m_Axis; }
-            set { m_Axis = value; }
-        }
-
-        public bool autoConfigureConnectedAnchor
-        {
-            get { return m_AutoConfigureConnectedAnchor; }
-            set { m_AutoConfigureConnectedAnchor = value; }
-        }
-
-        public float breakForce
-        {
-            get { return m_BreakForce; }
-            set { m_BreakForce = value; }
-        }
-
-        public float breakTorque
-        {
-            get { return m_BreakTorque; }
-            set { m_BreakTorque = value; }
-        }
-
-        public bool enableCollision
-        {
-            get { return m_EnableCollision; }
-            set { m_EnableCollision = value; }
         }
     }
 
@@ -881,14 +700,6 @@ namespace UnityEngine
         public static Vector3 gravity
         {
             get { return s_Gravity; }
-            set { s_Gravity = value; }
-        }
-
-        // What QueryTriggerInteraction.UseGlobal means.
-        public static bool queriesHitTriggers
-        {
-            get { return s_QueriesHitTriggers; }
-            set { s_QueriesHitTriggers = value; }
         }
 
         // Recorded only (queries do not look at it, as in the engine).
@@ -898,20 +709,6 @@ namespace UnityEngine
             long key = PairKey(collider1, collider2);
             if (ignore) s_IgnoredPairs.Add(key);
             else s_IgnoredPairs.Remove(key);
-        }
-
-        public static bool GetIgnoreCollision(Collider collider1, Collider collider2)
-        {
-            if (collider1 == null || collider2 == null) return false;
-            return s_IgnoredPairs.Contains(PairKey(collider1, collider2));
-        }
-
-        public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true)
-        {
-            CheckLayer(layer1);
-            CheckLayer(layer2);
-            s_IgnoredLayers[layer1, layer2] = ignore;
-            s_IgnoredLayers[layer2, layer1] = ignore;
         }
 
         public static bool GetIgnoreLayerCollision(int layer1, int layer2)
@@ -942,8 +739,7 @@ namespace UnityEngine
         // Colliders that take part: enabled, on an active object, in the mask, triggers by choice.
         private static List<KeyValuePair<Collider, PhysicsShape>> Candidates(int layerMask, QueryTriggerInteraction q)
         {
-            bool triggers = q == QueryTriggerInteraction.Collide
-                || (q == QueryTriggerInteraction.UseGlobal && s_QueriesHitTriggers);
+            bool triggers = q == QueryTriggerInteraction.UseGlobal && s_QueriesHitTriggers;
             List<KeyValuePair<Collider, PhysicsShape>> found = new List<KeyValuePair<Collider, PhysicsShape>>();
             foreach (Collider c in Object.AllLive<Collider>())
             {
@@ -976,23 +772,6 @@ namespace UnityEngine
             return Cast(origin, 0f, direction, maxDistance, layerMask, queryTriggerInteraction).ToArray();
         }
 
-        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity,
-            int layerMask = DefaultRaycastLayers,
-            QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-        {
-            return Cast(origin, 0f, direction, maxDistance, layerMask, queryTriggerInteraction).Count > 0;
-        }
-
-        // The nearest hit.
-        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo,
-            float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers,
-            QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-        {
-            List<RaycastHit> hits = Cast(origin, 0f, direction, maxDistance, layerMask, queryTriggerInteraction);
-            hitInfo = hits.Count > 0 ? hits[0] : default(RaycastHit);
-            return hits.Count > 0;
-        }
-
         public static RaycastHit[] SphereCastAll(Vector3 origin, float radius, Vector3 direction,
             float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers,
             QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
@@ -1010,15 +789,6 @@ namespace UnityEngine
             int n = Math.Min(hits.Count, results.Length);
             for (int i = 0; i < n; i++) results[i] = hits[i];
             return n;
-        }
-
-        public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hitInfo,
-            float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers,
-            QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-        {
-            List<RaycastHit> hits = Cast(origin, Math.Max(0f, radius), direction, maxDistance, layerMask, queryTriggerInteraction);
-            hitInfo = hits.Count > 0 ? hits[0] : default(RaycastHit);
-            return hits.Count > 0;
         }
 
         // A ray (radius 0) or a swept sphere against every candidate, nearest first. A ray that
@@ -1116,26 +886,6 @@ namespace UnityEngine
         private float Half(int i)
         {
             return i == 0 ? H0 : i == 1 ? H1 : H2;
-        }
-
-        public Bounds Aabb()
-        {
-            Bounds b;
-            switch (Kind)
-            {
-                case PhysicsShapeKind.Sphere:
-                    return new Bounds(Center, Vector3.one * (2f * Radius));
-                case PhysicsShapeKind.Capsule:
-                    b = new Bounds(A, Vector3.one * (2f * Radius));
-                    b.Encapsulate(new Bounds(B, Vector3.one * (2f * Radius)));
-                    return b;
-                default:
-                    Vector3 e = new Vector3(
-                        Math.Abs(U0.x) * H0 + Math.Abs(U1.x) * H1 + Math.Abs(U2.x) * H2,
-                        Math.Abs(U0.y) * H0 + Math.Abs(U1.y) * H1 + Math.Abs(U2.y) * H2,
-                        Math.Abs(U0.z) * H0 + Math.Abs(U1.z) * H1 + Math.Abs(U2.z) * H2);
-                    return new Bounds(Center, e * 2f);
-            }
         }
 
         public double Volume()

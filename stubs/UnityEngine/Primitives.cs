@@ -10,8 +10,6 @@ namespace UnityEngine
         Capsule = 1,
         Cylinder = 2,
         Cube = 3,
-        Plane = 4,
-        Quad = 5,
     }
 
     public partial class GameObject
@@ -41,9 +39,6 @@ namespace UnityEngine
                     capsule.radius = 0.5f;
                     capsule.direction = 1;
                     break;
-                default:
-                    go.AddComponent<MeshCollider>().sharedMesh = PrimitiveMesh(type);
-                    break;
             }
             return go;
         }
@@ -58,12 +53,6 @@ namespace UnityEngine
                 case PrimitiveType.Capsule:
                 case PrimitiveType.Cylinder:
                     size = new Vector3(1f, 2f, 1f);
-                    break;
-                case PrimitiveType.Plane:
-                    size = new Vector3(10f, 0f, 10f);
-                    break;
-                case PrimitiveType.Quad:
-                    size = new Vector3(1f, 1f, 0f);
                     break;
                 default:
                     size = Vector3.one;

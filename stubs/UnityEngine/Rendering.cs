@@ -12,7 +12,6 @@ namespace UnityEngine
 
         [NonSerialized] internal Dictionary<string, Color> ColorDefaults = new Dictionary<string, Color>();
         [NonSerialized] internal HashSet<string> TextureNames = new HashSet<string>();
-        [NonSerialized] internal Dictionary<string, float> FloatDefaults = new Dictionary<string, float>();
 
         private Shader()
         {
@@ -56,8 +55,7 @@ namespace UnityEngine
 
         internal bool Declares(string property)
         {
-            return property != null && (ColorDefaults.ContainsKey(property) || TextureNames.Contains(property)
-                || FloatDefaults.ContainsKey(property));
+            return property != null && (ColorDefaults.ContainsKey(property) || TextureNames.Contains(property));
         }
     }
 
@@ -67,7 +65,6 @@ namespace UnityEngine
         private Shader m_Shader;
         private Dictionary<string, Color> m_Colors = new Dictionary<string, Color>();
         private Dictionary<string, Texture> m_Textures = new Dictionary<string, Texture>();
-        private Dictionary<string, float> m_Floats = new Dictionary<string, float>();
         private HashSet<string> m_Keywords = new HashSet<string>();
 
         public Material(Shader shader)
@@ -84,7 +81,6 @@ namespace UnityEngine
             m_Shader = source.m_Shader;
             m_Colors = new Dictionary<string, Color>(source.m_Colors);
             m_Textures = new Dictionary<string, Texture>(source.m_Textures);
-            m_Floats = new Dictionary<string, float>(source.m_Floats);
             m_Keywords = new HashSet<string>(source.m_Keywords);
         }
 
@@ -103,10 +99,6 @@ namespace UnityEngine
                 foreach (string t in value.TextureNames)
                 {
                     if (!m_Textures.ContainsKey(t)) m_Textures[t] = null;
-                }
-                foreach (KeyValuePair<string, float> f in value.FloatDefaults)
-                {
-                    if (!m_Floats.ContainsKey(f.Key)) m_Floats[f.Key] = f.Value;
                 }
             }
         }
@@ -150,36 +142,14 @@ namespace UnityEngine
             if (name != null) m_Textures[name] = value;
         }
 
-        public float GetFloat(string name)
-        {
-            float f;
-            return name != null && m_Floats.TryGetValue(name, out f) ? f : 0f;
-        }
-
-        public void SetFloat(string name, float value)
-        {
-            if (name != null) m_Floats[name] = value;
-        }
-
         public void EnableKeyword(string keyword)
         {
             if (keyword != null) m_Keywords.Add(keyword);
         }
 
-        public void DisableKeyword(string keyword)
-        {
-            if (keyword != null) m_Keywords.Remove(keyword);
-        }
-
         public bool IsKeywordEnabled(string keyword)
         {
             return keyword != null && m_Keywords.Contains(keyword);
-        }
-
-        public string[] shaderKeywords
-        {
-            get { return new List<string>(m_Keywords).ToArray(); }
-            set { m_Keywords = new HashSet<string>(value ?? new string[0]); }
         }
 
         internal override Object CloneSelf()
@@ -192,19 +162,10 @@ namespace UnityEngine
     public sealed class MaterialPropertyBlock
     {
         private readonly Dictionary<string, Color> m_Colors = new Dictionary<string, Color>();
-        private readonly Dictionary<string, float> m_Floats = new Dictionary<string, float>();
-        private readonly Dictionary<string, Texture> m_Textures = new Dictionary<string, Texture>();
-
-        public bool isEmpty
-        {
-            get { return m_Colors.Count == 0 && m_Floats.Count == 0 && m_Textures.Count == 0; }
-        }
 
         public void Clear()
         {
             m_Colors.Clear();
-            m_Floats.Clear();
-            m_Textures.Clear();
         }
 
         public void SetColor(string name, Color value)
@@ -218,35 +179,11 @@ namespace UnityEngine
             return m_Colors.TryGetValue(name, out c) ? c : default(Color);
         }
 
-        public void SetFloat(string name, float value)
-        {
-            m_Floats[name] = value;
-        }
-
-        public float GetFloat(string name)
-        {
-            float f;
-            return m_Floats.TryGetValue(name, out f) ? f : 0f;
-        }
-
-        public void SetTexture(string name, Texture value)
-        {
-            m_Textures[name] = value;
-        }
-
-        public Texture GetTexture(string name)
-        {
-            Texture t;
-            return m_Textures.TryGetValue(name, out t) ? t : null;
-        }
-
         internal void CopyFrom(MaterialPropertyBlock other)
         {
             Clear();
             if (other == null) return;
             foreach (KeyValuePair<string, Color> c in other.m_Colors) m_Colors[c.Key] = c.Value;
-            foreach (KeyValuePair<string, float> f in other.m_Floats) m_Floats[f.Key] = f.Value;
-            foreach (KeyValuePair<string, Texture> t in other.m_Textures) m_Textures[t.Key] = t.Value;
         }
     }
 
@@ -254,43 +191,6 @@ namespace UnityEngine
     {
         protected Texture()
         {
-        }
-
-        public virtual int width
-        {
-            get { return 0; }
-        }
-
-        public virtual int height
-        {
-            get { return 0; }
-        }
-    }
-
-    public class Texture2D : Texture
-    {
-        private int m_Width;
-        private int m_Height;
-
-        public Texture2D(int width, int height)
-        {
-            m_Width = width;
-            m_Height = height;
-        }
-
-        public override int width
-        {
-            get { return m_Width; }
-        }
-
-        public override int height
-        {
-            get { return m_Height; }
-        }
-
-        internal override Object CloneSelf()
-        {
-            return new Texture2D(m_Width, m_Height);
         }
     }
 
@@ -320,34 +220,11 @@ namespace UnityEngine
     public sealed class MeshFilter : Component
     {
         private Mesh m_Mesh;
-        [NonSerialized] private Mesh m_Instance;
 
         public Mesh sharedMesh
         {
             get { return m_Mesh; }
             set { m_Mesh = value; }
-        }
-
-        // The first read makes this filter's own copy of the mesh and returns it after.
-        public Mesh mesh
-        {
-            get
-            {
-                if (m_Mesh == null) return null;
-                if (m_Instance == null || m_Mesh != m_Instance)
-                {
-                    Mesh copy = (Mesh)m_Mesh.CloneSelf();
-                    copy.name = m_Mesh.name + " Instance";
-                    m_Instance = copy;
-                    m_Mesh = copy;
-                }
-                return m_Mesh;
-            }
-            set
-            {
-                m_Mesh = value;
-                m_Instance = value;
-            }
         }
     }
 
@@ -357,7 +234,7 @@ namespace UnityEngine
     {
         private bool m_Enabled = true;
         private Material[] m_Materials = new Material[0];
-        // Materials this renderer made for itself through .material(s); clones make their own.
+        // Materials this renderer made for itself through .material; clones make their own.
         [NonSerialized] private List<Material> m_Own = new List<Material>();
         [NonSerialized] private MaterialPropertyBlock m_Block;
 
@@ -393,19 +270,6 @@ namespace UnityEngine
                 if (m_Materials.Length == 0 || m_Materials[0] == null) return null;
                 return OwnAt(0);
             }
-            set { sharedMaterial = value; }
-        }
-
-        public Material[] materials
-        {
-            get
-            {
-                Material[] result = new Material[m_Materials.Length];
-                for (int i = 0; i < m_Materials.Length; i++)
-                    result[i] = m_Materials[i] != null ? OwnAt(i) : null;
-                return result;
-            }
-            set { sharedMaterials = value; }
         }
 
         private Material OwnAt(int i)
@@ -435,11 +299,6 @@ namespace UnityEngine
             if (dest == null) throw new ArgumentNullException("dest");
             dest.CopyFrom(m_Block);
         }
-
-        public bool HasPropertyBlock()
-        {
-            return m_Block != null && !m_Block.isEmpty;
-        }
     }
 
     public class MeshRenderer : Renderer
@@ -448,13 +307,6 @@ namespace UnityEngine
 
     public class SkinnedMeshRenderer : Renderer
     {
-        private Mesh m_Mesh;
-
-        public Mesh sharedMesh
-        {
-            get { return m_Mesh; }
-            set { m_Mesh = value; }
-        }
     }
 
     public sealed class SpriteRenderer : Renderer
@@ -478,7 +330,6 @@ namespace UnityEngine
         private Color m_StartColor = new Color(1f, 1f, 1f, 1f);
         private Color m_EndColor = new Color(1f, 1f, 1f, 1f);
         private int m_NumCapVertices;
-        private int m_NumCornerVertices;
 
         public int positionCount
         {
@@ -504,20 +355,6 @@ namespace UnityEngine
                 return Vector3.zero;
             }
             return m_Positions[index];
-        }
-
-        public void SetPositions(Vector3[] positions)
-        {
-            if (positions == null) return;
-            for (int i = 0; i < positions.Length && i < m_Positions.Length; i++) m_Positions[i] = positions[i];
-        }
-
-        public int GetPositions(Vector3[] positions)
-        {
-            if (positions == null) return 0;
-            int n = Math.Min(positions.Length, m_Positions.Length);
-            Array.Copy(m_Positions, positions, n);
-            return n;
         }
 
         public bool useWorldSpace
@@ -555,12 +392,6 @@ namespace UnityEngine
             get { return m_NumCapVertices; }
             set { m_NumCapVertices = Math.Max(0, value); }
         }
-
-        public int numCornerVertices
-        {
-            get { return m_NumCornerVertices; }
-            set { m_NumCornerVertices = Math.Max(0, value); }
-        }
     }
 
     public sealed class TrailRenderer : Renderer
@@ -572,7 +403,6 @@ namespace UnityEngine
         private Color m_EndColor = new Color(1f, 1f, 1f, 1f);
         private float m_MinVertexDistance = 0.1f;
         private bool m_Autodestruct;
-        private bool m_Emitting = true;
 
         public float time
         {
@@ -615,23 +445,12 @@ namespace UnityEngine
             get { return m_Autodestruct; }
             set { m_Autodestruct = value; }
         }
-
-        public bool emitting
-        {
-            get { return m_Emitting; }
-            set { m_Emitting = value; }
-        }
-
-        public void Clear()
-        {
-        }
     }
 
     public enum ParticleSystemScalingMode
     {
         Hierarchy = 0,
         Local = 1,
-        Shape = 2,
     }
 
     // No particles; the system holds its settings. main is a view that writes through.

@@ -19,15 +19,9 @@ namespace UnityEngine
         public static float time { get { return (float)timeD; } }
         public static float deltaTime { get; internal set; } = (float)FrameSeconds;
         public static float unscaledTime { get { return (float)unscaledD; } }
-        public static float unscaledDeltaTime { get; internal set; } = (float)FrameSeconds;
         public static float realtimeSinceStartup { get { return (float)unscaledD; } }
-        public static float timeSinceLevelLoad { get { return (float)(timeD - levelLoadAt); } }
-        public static float fixedTime { get { return (float)timeD; } }
         public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float smoothDeltaTime { get { return deltaTime; } }
         public static int frameCount { get; internal set; }
-
-        internal static double levelLoadAt;
 
         public static float timeScale
         {
@@ -44,7 +38,6 @@ namespace UnityEngine
             frameCount++;
             deltaTime = (float)(FrameSeconds * m_TimeScale);
             timeD += FrameSeconds * m_TimeScale;
-            unscaledDeltaTime = (float)FrameSeconds;
             unscaledD += FrameSeconds;
         }
     }
@@ -116,7 +109,6 @@ namespace UnityEngine
         // Raises SceneManager.sceneLoaded (single mode); objects are not torn down.
         public static void LoadScene(string name)
         {
-            Time.levelLoadAt = Time.timeD;
             SceneManagement.SceneManager.Load(name);
         }
     }

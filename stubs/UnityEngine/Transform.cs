@@ -22,7 +22,6 @@ namespace UnityEngine
         public Transform parent
         {
             get { return m_Parent; }
-            set { SetParent(value, true); }
         }
 
         public Transform root
@@ -44,11 +43,6 @@ namespace UnityEngine
         {
             if (index < 0 || index >= m_Children.Count) throw new UnityException("Transform child out of bounds");
             return m_Children[index];
-        }
-
-        public void SetParent(Transform p)
-        {
-            SetParent(p, true);
         }
 
         public void SetParent(Transform p, bool worldPositionStays)
@@ -97,39 +91,11 @@ namespace UnityEngine
             m_LocalPosition = other.m_LocalPosition;
             m_LocalRotation = other.m_LocalRotation;
             m_LocalScale = other.m_LocalScale;
-            CopyRectFrom(other);
-        }
-
-        internal virtual void CopyRectFrom(Transform other)
-        {
-        }
-
-        public void DetachChildren()
-        {
-            foreach (Transform c in m_Children.ToArray()) c.SetParent(null, true);
         }
 
         public int GetSiblingIndex()
         {
             return m_Parent == null ? 0 : m_Parent.m_Children.IndexOf(this);
-        }
-
-        public void SetSiblingIndex(int index)
-        {
-            if (m_Parent == null) return;
-            List<Transform> list = m_Parent.m_Children;
-            list.Remove(this);
-            list.Insert(Mathf.Clamp(index, 0, list.Count), this);
-        }
-
-        public void SetAsFirstSibling()
-        {
-            SetSiblingIndex(0);
-        }
-
-        public void SetAsLastSibling()
-        {
-            SetSiblingIndex(int.MaxValue);
         }
 
         // True for the transform itself and for any of its descendants of p.
@@ -160,11 +126,6 @@ namespace UnityEngine
                 if (found != null) return found;
             }
             return null;
-        }
-
-        public Transform FindChild(string n)
-        {
-            return Find(n);
         }
 
         public IEnumerator GetEnumerator()
@@ -210,51 +171,20 @@ namespace UnityEngine
             get { return m_Parent == null ? m_LocalScale : Vector3.Scale(m_Parent.lossyScale, m_LocalScale); }
         }
 
-        public Vector3 eulerAngles
-        {
-            get { return rotation.eulerAngles; }
-            set { rotation = Quaternion.Euler(value); }
-        }
-
-        public Vector3 localEulerAngles
-        {
-            get { return m_LocalRotation.eulerAngles; }
-            set { localRotation = Quaternion.Euler(value); }
-        }
-
         public Vector3 forward
         {
             get { return rotation * Vector3.forward; }
-            set { rotation = Quaternion.LookRotation(value); }
         }
 
         public Vector3 up
         {
             get { return rotation * Vector3.up; }
-            set { rotation = Quaternion.FromToRotation(Vector3.up, value); }
-        }
-
-        public Vector3 right
-        {
-            get { return rotation * Vector3.right; }
-            set { rotation = Quaternion.FromToRotation(Vector3.right, value); }
-        }
-
-        public void SetPositionAndRotation(Vector3 p, Quaternion r)
-        {
-            position = p;
-            rotation = r;
         }
 
         public Vector3 TransformPoint(Vector3 p)
         {
             Vector3 q = m_LocalPosition + m_LocalRotation * Vector3.Scale(m_LocalScale, p);
             return m_Parent == null ? q : m_Parent.TransformPoint(q);
-        }
-
-        public Vector3 TransformPoint(float x, float y, float z)
-        {
-            return TransformPoint(new Vector3(x, y, z));
         }
 
         public Vector3 InverseTransformPoint(Vector3 p)
@@ -264,149 +194,14 @@ namespace UnityEngine
             return new Vector3(Div(q.x, m_LocalScale.x), Div(q.y, m_LocalScale.y), Div(q.z, m_LocalScale.z));
         }
 
-        public Vector3 TransformDirection(Vector3 d)
-        {
-            return rotation * d;
-        }
-
-        public Vector3 InverseTransformDirection(Vector3 d)
-        {
-            return Quaternion.Inverse(rotation) * d;
-        }
-
-        public Vector3 TransformVector(Vector3 v)
-        {
-            return TransformPoint(v) - TransformPoint(Vector3.zero);
-        }
-
-        public Vector3 InverseTransformVector(Vector3 v)
-        {
-            return InverseTransformPoint(v) - InverseTransformPoint(Vector3.zero);
-        }
-
-        public void Translate(Vector3 translation)
-        {
-            Translate(translation, Space.Self);
-        }
-
-        public void Translate(Vector3 translation, Space relativeTo)
-        {
-            position += relativeTo == Space.World ? translation : TransformDirection(translation);
-        }
-
-        public void Rotate(Vector3 eulers)
-        {
-            Rotate(eulers, Space.Self);
-        }
-
-        public void Rotate(Vector3 eulers, Space relativeTo)
-        {
-            Quaternion q = Quaternion.Euler(eulers);
-            if (relativeTo == Space.Self) localRotation = m_LocalRotation * q;
-            else rotation = q * rotation;
-        }
-
-        public void Rotate(Vector3 axis, float angle)
-        {
-            localRotation = m_LocalRotation * Quaternion.AngleAxis(angle, axis);
-        }
-
-        public void LookAt(Vector3 worldPosition)
-        {
-            LookAt(worldPosition, Vector3.up);
-        }
-
-        public void LookAt(Vector3 worldPosition, Vector3 worldUp)
-        {
-            Vector3 d = worldPosition - position;
-            if (d.sqrMagnitude > 1e-12f) rotation = Quaternion.LookRotation(d, worldUp);
-        }
-
-        public void LookAt(Transform target)
-        {
-            if (target != null) LookAt(target.position);
-        }
-
         private static float Div(float a, float b)
         {
             return b == 0f ? 0f : a / b;
         }
     }
 
-    public enum Space
-    {
-        World = 0,
-        Self = 1
-    }
-
-    // A transform with the UI layout values (stored only; no layout is computed).
+    // A transform of a UI object (no layout values here).
     public sealed class RectTransform : Transform
     {
-        [NonSerialized] private Vector2 m_AnchorMin = new Vector2(0.5f, 0.5f);
-        [NonSerialized] private Vector2 m_AnchorMax = new Vector2(0.5f, 0.5f);
-        [NonSerialized] private Vector2 m_AnchoredPosition = Vector2.zero;
-        [NonSerialized] private Vector2 m_SizeDelta = new Vector2(100f, 100f);
-        [NonSerialized] private Vector2 m_Pivot = new Vector2(0.5f, 0.5f);
-
-        public Vector2 anchorMin { get { return m_AnchorMin; } set { m_AnchorMin = value; } }
-        public Vector2 anchorMax { get { return m_AnchorMax; } set { m_AnchorMax = value; } }
-        public Vector2 sizeDelta { get { return m_SizeDelta; } set { m_SizeDelta = value; } }
-        public Vector2 pivot { get { return m_Pivot; } set { m_Pivot = value; } }
-
-        public Vector2 anchoredPosition
-        {
-            get { return m_AnchoredPosition; }
-            set
-            {
-                m_AnchoredPosition = value;
-                localPosition = new Vector3(value.x, value.y, localPosition.z);
-            }
-        }
-
-        public Vector2 offsetMin
-        {
-            get { return m_AnchoredPosition - Vector2.Scale(m_SizeDelta, m_Pivot); }
-            set
-            {
-                Vector2 d = value - offsetMin;
-                m_SizeDelta -= d;
-                anchoredPosition += Vector2.Scale(d, Vector2.one - m_Pivot);
-            }
-        }
-
-        public Vector2 offsetMax
-        {
-            get { return m_AnchoredPosition + Vector2.Scale(m_SizeDelta, Vector2.one - m_Pivot); }
-            set
-            {
-                Vector2 d = value - offsetMax;
-                m_SizeDelta += d;
-                anchoredPosition += Vector2.Scale(d, m_Pivot);
-            }
-        }
-
-        internal override void CopyRectFrom(Transform other)
-        {
-            RectTransform r = other as RectTransform;
-            if (r == null) return;
-            m_AnchorMin = r.m_AnchorMin;
-            m_AnchorMax = r.m_AnchorMax;
-            m_AnchoredPosition = r.m_AnchoredPosition;
-            m_SizeDelta = r.m_SizeDelta;
-            m_Pivot = r.m_Pivot;
-        }
-
-        public void SetSizeWithCurrentAnchors(RectTransform.Axis axis, float size)
-        {
-            Vector2 s = m_SizeDelta;
-            s[(int)axis] = size;
-            m_SizeDelta = s;
-        }
-
-        public enum Axis
-        {
-            Horizontal = 0,
-            Vertical = 1
-        }
     }
 }
