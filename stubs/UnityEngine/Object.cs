@@ -18,7 +18,6 @@ namespace UnityEngine
         [NonSerialized] private readonly int m_InstanceID;
         [NonSerialized] internal bool m_Destroyed;
         [NonSerialized] internal bool m_DestroyPending;
-        [NonSerialized] private HideFlags m_HideFlags;
 
         public Object()
         {
@@ -47,11 +46,7 @@ namespace UnityEngine
             set { m_Name = value ?? ""; }
         }
 
-        public HideFlags hideFlags
-        {
-            get { return m_HideFlags; }
-            set { m_HideFlags = value; }
-        }
+        [field: NonSerialized] public HideFlags hideFlags { get; set; }
 
         public int GetInstanceID()
         {

@@ -119,16 +119,11 @@ namespace UnityEngine
 
     public class Collider : Component
     {
-        private bool m_Enabled = true;
         private bool m_IsTrigger;
         private PhysicMaterial m_Material;
 
         // Colliders have their own enabled flag (they are not Behaviours).
-        public bool enabled
-        {
-            get { return m_Enabled; }
-            set { m_Enabled = value; }
-        }
+        public bool enabled { get; set; } = true;
 
         public bool isTrigger
         {
@@ -307,7 +302,6 @@ namespace UnityEngine
     {
         private Mesh m_Mesh;
         private bool m_MeshSet;
-        private bool m_Convex;
 
         // Until set, the mesh of the object's MeshFilter (the engine assigns it when added).
         public Mesh sharedMesh
@@ -325,11 +319,7 @@ namespace UnityEngine
             }
         }
 
-        public bool convex
-        {
-            get { return m_Convex; }
-            set { m_Convex = value; }
-        }
+        public bool convex { get; set; }
 
         internal override bool GetShape(out PhysicsShape shape)
         {
@@ -349,13 +339,7 @@ namespace UnityEngine
     public class Rigidbody : Component
     {
         private float m_Mass = 1f;
-        private float m_Drag;
-        private float m_AngularDrag = 0.05f;
-        private bool m_UseGravity = true;
         private bool m_IsKinematic;
-        private RigidbodyConstraints m_Constraints = RigidbodyConstraints.None;
-        private RigidbodyInterpolation m_Interpolation = RigidbodyInterpolation.None;
-        private CollisionDetectionMode m_CollisionDetectionMode = CollisionDetectionMode.Discrete;
 
         // Runtime state, not copied to clones (as in the engine).
         [NonSerialized] private Vector3 m_Velocity;
@@ -373,46 +357,18 @@ namespace UnityEngine
             set { m_Mass = value; }
         }
 
-        public float drag
-        {
-            get { return m_Drag; }
-            set { m_Drag = value; }
-        }
-
-        public float angularDrag
-        {
-            get { return m_AngularDrag; }
-            set { m_AngularDrag = value; }
-        }
-
-        public bool useGravity
-        {
-            get { return m_UseGravity; }
-            set { m_UseGravity = value; }
-        }
+        public float drag { get; set; }
+        public float angularDrag { get; set; } = 0.05f;
+        public bool useGravity { get; set; } = true;
 
         public bool isKinematic
         {
             get { return m_IsKinematic; }
         }
 
-        public RigidbodyConstraints constraints
-        {
-            get { return m_Constraints; }
-            set { m_Constraints = value; }
-        }
-
-        public RigidbodyInterpolation interpolation
-        {
-            get { return m_Interpolation; }
-            set { m_Interpolation = value; }
-        }
-
-        public CollisionDetectionMode collisionDetectionMode
-        {
-            get { return m_CollisionDetectionMode; }
-            set { m_CollisionDetectionMode = value; }
-        }
+        public RigidbodyConstraints constraints { get; set; } = RigidbodyConstraints.None;
+        public RigidbodyInterpolation interpolation { get; set; } = RigidbodyInterpolation.None;
+        public CollisionDetectionMode collisionDetectionMode { get; set; } = CollisionDetectionMode.Discrete;
 
         public Vector3 velocity
         {

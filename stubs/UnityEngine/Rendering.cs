@@ -219,30 +219,20 @@ namespace UnityEngine
 
     public sealed class MeshFilter : Component
     {
-        private Mesh m_Mesh;
 
-        public Mesh sharedMesh
-        {
-            get { return m_Mesh; }
-            set { m_Mesh = value; }
-        }
+        public Mesh sharedMesh { get; set; }
     }
 
     // ---------------------------------------------------------------- renderers
 
     public class Renderer : Component
     {
-        private bool m_Enabled = true;
         private Material[] m_Materials = new Material[0];
         // Materials this renderer made for itself through .material; clones make their own.
         [NonSerialized] private List<Material> m_Own = new List<Material>();
         [NonSerialized] private MaterialPropertyBlock m_Block;
 
-        public bool enabled
-        {
-            get { return m_Enabled; }
-            set { m_Enabled = value; }
-        }
+        public bool enabled { get; set; } = true;
 
         // The first material slot.
         public Material sharedMaterial
@@ -311,25 +301,14 @@ namespace UnityEngine
 
     public sealed class SpriteRenderer : Renderer
     {
-        private Color m_Color = new Color(1f, 1f, 1f, 1f);
 
-        public Color color
-        {
-            get { return m_Color; }
-            set { m_Color = value; }
-        }
+        public Color color { get; set; } = new Color(1f, 1f, 1f, 1f);
     }
 
     // The points follow positionCount (new ones are zero, extra ones dropped).
     public sealed class LineRenderer : Renderer
     {
         private Vector3[] m_Positions = { new Vector3(0f, 0f, 0f), new Vector3(0f, 0f, 1f) };
-        private bool m_UseWorldSpace = true;
-        private float m_StartWidth = 1f;
-        private float m_EndWidth = 1f;
-        private Color m_StartColor = new Color(1f, 1f, 1f, 1f);
-        private Color m_EndColor = new Color(1f, 1f, 1f, 1f);
-        private int m_NumCapVertices;
 
         public int positionCount
         {
@@ -357,94 +336,23 @@ namespace UnityEngine
             return m_Positions[index];
         }
 
-        public bool useWorldSpace
-        {
-            get { return m_UseWorldSpace; }
-            set { m_UseWorldSpace = value; }
-        }
-
-        public float startWidth
-        {
-            get { return m_StartWidth; }
-            set { m_StartWidth = value; }
-        }
-
-        public float endWidth
-        {
-            get { return m_EndWidth; }
-            set { m_EndWidth = value; }
-        }
-
-        public Color startColor
-        {
-            get { return m_StartColor; }
-            set { m_StartColor = value; }
-        }
-
-        public Color endColor
-        {
-            get { return m_EndColor; }
-            set { m_EndColor = value; }
-        }
-
-        public int numCapVertices
-        {
-            get { return m_NumCapVertices; }
-            set { m_NumCapVertices = Math.Max(0, value); }
-        }
+        public bool useWorldSpace { get; set; } = true;
+        public float startWidth { get; set; } = 1f;
+        public float endWidth { get; set; } = 1f;
+        public Color startColor { get; set; } = Color.white;
+        public Color endColor { get; set; } = Color.white;
+        public int numCapVertices { get; set; }
     }
 
     public sealed class TrailRenderer : Renderer
     {
-        private float m_Time = 5f;
-        private float m_StartWidth = 1f;
-        private float m_EndWidth = 1f;
-        private Color m_StartColor = new Color(1f, 1f, 1f, 1f);
-        private Color m_EndColor = new Color(1f, 1f, 1f, 1f);
-        private float m_MinVertexDistance = 0.1f;
-        private bool m_Autodestruct;
-
-        public float time
-        {
-            get { return m_Time; }
-            set { m_Time = value; }
-        }
-
-        public float startWidth
-        {
-            get { return m_StartWidth; }
-            set { m_StartWidth = value; }
-        }
-
-        public float endWidth
-        {
-            get { return m_EndWidth; }
-            set { m_EndWidth = value; }
-        }
-
-        public Color startColor
-        {
-            get { return m_StartColor; }
-            set { m_StartColor = value; }
-        }
-
-        public Color endColor
-        {
-            get { return m_EndColor; }
-            set { m_EndColor = value; }
-        }
-
-        public float minVertexDistance
-        {
-            get { return m_MinVertexDistance; }
-            set { m_MinVertexDistance = value; }
-        }
-
-        public bool autodestruct
-        {
-            get { return m_Autodestruct; }
-            set { m_Autodestruct = value; }
-        }
+        public float time { get; set; } = 5f;
+        public float startWidth { get; set; } = 1f;
+        public float endWidth { get; set; } = 1f;
+        public Color startColor { get; set; } = Color.white;
+        public Color endColor { get; set; } = Color.white;
+        public float minVertexDistance { get; set; } = 0.1f;
+        public bool autodestruct { get; set; }
     }
 
     public enum ParticleSystemScalingMode

@@ -24,13 +24,8 @@ namespace UnityEngine.UI
 
     public class Toggle : MonoBehaviour
     {
-        private bool m_IsOn = true;
 
-        public bool isOn
-        {
-            get { return m_IsOn; }
-            set { m_IsOn = value; }
-        }
+        public bool isOn { get; set; } = true;
     }
 }
 
