@@ -47,7 +47,7 @@ namespace WeaponFramework.Tests
             Near(new Vector3(0.2725f, 0.2564f, 0.0289f) / 12f * 0.5f, body.inertiaTensor);
 
             Transform grab = WeaponRegistry.Get("test.blaster").PickupPrefab.transform;
-            Assert.Equal(1, grab.GetComponentsInChildren<Collider>(true).Length);
+            Assert.Single(grab.GetComponentsInChildren<Collider>(true));
             Transform cube = grab.Find("Cube");
             Assert.False(cube.GetComponent<MeshRenderer>().enabled);
             Near(new Vector3(0f, 0.05f, 0.1f), cube.localPosition);
