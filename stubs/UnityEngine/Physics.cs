@@ -188,85 +188,38 @@ namespace UnityEngine
 
     public class BoxCollider : Collider
     {
-        private Vector3 m_Center = Vector3.zero;
-        private Vector3 m_Size = Vector3.one;
-
-        public Vector3 center
-        {
-            get { return m_Center; }
-            set { m_Center = value; }
-        }
-
-        public Vector3 size
-        {
-            get { return m_Size; }
-            set { m_Size = value; }
-        }
+        public Vector3 center { get; set; } = Vector3.zero;
+        public Vector3 size { get; set; } = Vector3.one;
 
         internal override bool GetShape(out PhysicsShape shape)
         {
-            return LocalBox(m_Center, m_Size, out shape);
+            return LocalBox(center, size, out shape);
         }
     }
 
     public class SphereCollider : Collider
     {
-        private Vector3 m_Center = Vector3.zero;
-        private float m_Radius = 0.5f;
-
-        public Vector3 center
-        {
-            get { return m_Center; }
-            set { m_Center = value; }
-        }
-
-        public float radius
-        {
-            get { return m_Radius; }
-            set { m_Radius = value; }
-        }
+        public Vector3 center { get; set; } = Vector3.zero;
+        public float radius { get; set; } = 0.5f;
 
         // Centre through the transform, radius times the largest absolute scale.
         internal override bool GetShape(out PhysicsShape shape)
         {
             Vector3 s = transform.lossyScale;
             float scale = Math.Max(Math.Abs(s.x), Math.Max(Math.Abs(s.y), Math.Abs(s.z)));
-            shape = PhysicsShape.Sphere(transform.TransformPoint(m_Center), Math.Abs(m_Radius) * scale);
+            shape = PhysicsShape.Sphere(transform.TransformPoint(center), Math.Abs(radius) * scale);
             return true;
         }
     }
 
     public class CapsuleCollider : Collider
     {
-        private Vector3 m_Center = Vector3.zero;
-        private float m_Radius = 0.5f;
-        private float m_Height = 2f;
-        private int m_Direction = 1;
-
-        public Vector3 center
-        {
-            get { return m_Center; }
-            set { m_Center = value; }
-        }
-
-        public float radius
-        {
-            get { return m_Radius; }
-            set { m_Radius = value; }
-        }
-
-        public float height
-        {
-            get { return m_Height; }
-            set { m_Height = value; }
-        }
+        public Vector3 center { get; set; } = Vector3.zero;
+        public float radius { get; set; } = 0.5f;
+        public float height { get; set; } = 2f;
 
         // 0 = x, 1 = y, 2 = z: the local axis the capsule runs along.
-        public int direction
-        {
-            get { return m_Direction; }
-            set { m_Direction = value; }
-        }
+        public int direction { get; set; } = 1;
 
         // Radius scaled by the larger of the two cross scales, height by the axis scale.
         internal override bool GetShape(out PhysicsShape shape)
@@ -276,11 +229,11 @@ namespace UnityEngine
             float sx = Math.Abs(s.x), sy = Math.Abs(s.y), sz = Math.Abs(s.z);
             Vector3 axis;
             float along, across;
-            if (m_Direction == 0)
+            if (direction == 0)
             {
                 axis = Vector3.right; along = sx; across = Math.Max(sy, sz);
             }
-            else if (m_Direction == 2)
+            else if (direction == 2)
             {
                 axis = Vector3.forward; along = sz; across = Math.Max(sx, sy);
             }
@@ -288,9 +241,9 @@ namespace UnityEngine
             {
                 axis = Vector3.up; along = sy; across = Math.Max(sx, sz);
             }
-            float r = Math.Abs(m_Radius) * across;
-            float half = Math.Max(0f, Math.Abs(m_Height) * along * 0.5f - r);
-            Vector3 c = t.TransformPoint(m_Center);
+            float r = Math.Abs(radius) * across;
+            float half = Math.Max(0f, Math.Abs(height) * along * 0.5f - r);
+            Vector3 c = t.TransformPoint(center);
             Vector3 a = (t.rotation * axis).normalized;
             shape = PhysicsShape.Capsule(c - a * half, c + a * half, r);
             return true;
@@ -338,7 +291,6 @@ namespace UnityEngine
 
     public class Rigidbody : Component
     {
-        private float m_Mass = 1f;
         private bool m_IsKinematic;
 
         // Runtime state, not copied to clones (as in the engine).
@@ -351,12 +303,7 @@ namespace UnityEngine
         [NonSerialized] private bool m_CustomTensorRotation;
         [NonSerialized] private Quaternion m_TensorRotation;
 
-        public float mass
-        {
-            get { return m_Mass; }
-            set { m_Mass = value; }
-        }
-
+        public float mass { get; set; } = 1f;
         public float drag { get; set; }
         public float angularDrag { get; set; } = 0.05f;
         public bool useGravity { get; set; } = true;
@@ -488,7 +435,7 @@ namespace UnityEngine
         private Vector3 LinearChange(Vector3 force, ForceMode mode)
         {
             if (mode == ForceMode.Force || mode == ForceMode.Impulse)
-                return force / Math.Max(m_Mass, 1e-7f);
+                return force / Math.Max(mass, 1e-7f);
             return force;
         }
 
@@ -561,7 +508,7 @@ namespace UnityEngine
                 tensor = Vector3.one;
                 return;
             }
-            double mass = m_Mass;
+            double mass = this.mass;
             double cx = 0, cy = 0, cz = 0;
             foreach (PhysicsShape p in parts)
             {

@@ -197,29 +197,22 @@ namespace UnityEngine
     // Geometry is not kept; a mesh is its name and bounds.
     public sealed class Mesh : Object
     {
-        private Bounds m_Bounds;
-
         public Mesh()
         {
         }
 
-        public Bounds bounds
-        {
-            get { return m_Bounds; }
-            set { m_Bounds = value; }
-        }
+        public Bounds bounds { get; set; }
 
         internal override Object CloneSelf()
         {
             Mesh m = new Mesh();
-            m.m_Bounds = m_Bounds;
+            m.bounds = bounds;
             return m;
         }
     }
 
     public sealed class MeshFilter : Component
     {
-
         public Mesh sharedMesh { get; set; }
     }
 
@@ -301,7 +294,6 @@ namespace UnityEngine
 
     public sealed class SpriteRenderer : Renderer
     {
-
         public Color color { get; set; } = new Color(1f, 1f, 1f, 1f);
     }
 

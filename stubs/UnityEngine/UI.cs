@@ -24,7 +24,6 @@ namespace UnityEngine.UI
 
     public class Toggle : MonoBehaviour
     {
-
         public bool isOn { get; set; } = true;
     }
 }
