@@ -114,7 +114,7 @@ namespace WeaponFramework
 
         public static bool CategoryOn(string id) => id == null || !categories.TryGetValue(id, out bool on) || on;
 
-        public static void SetWeapon(string id, bool on) { weapons[id] = on; Save(); }
+        public static void SetWeapon(string id, bool on) { Load(); weapons[id] = on; Save(); }
 
         public static void SetCategory(string id, bool on) { categories[id] = on; Save(); }
 

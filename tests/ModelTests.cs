@@ -97,7 +97,8 @@ namespace WeaponFramework.Tests
             Transform pick = WeaponRegistry.Get("t4.kit").PickupPrefab.transform;
             Near(new Vector3(0.5f, 0.4f, 0.9f), pick.Find("Cube").localScale);
             Transform gift = WeaponRegistry.Get("t4.gift").PickupPrefab.transform;
-            Assert.Equal(0, gift.childCount);
+            Assert.Equal(1, gift.childCount); // the game's gift box look, with something to grab
+            Assert.NotNull(gift.Find("PacketGFX(Clone)").GetComponent<BoxCollider>());
             Assert.False(gift.GetComponent<ConstantForce>().enabled);
             Assert.Equal(RigidbodyConstraints.FreezePositionX | RigidbodyConstraints.FreezeRotationY | RigidbodyConstraints.FreezeRotationZ,
                 gift.GetComponent<Rigidbody>().constraints);

@@ -176,7 +176,7 @@ namespace WeaponFramework.Tests
         {
             Controller[] p = Join(0, 1, 2);
             p[2].GetComponent<CharacterInformation>().isDead = true;
-            Assert.Equal(new[] { p[0], p[1] }, Players.All); // the game's active players
+            Assert.Equal(p, Players.All); // every joined player, the dead among them
             Assert.Equal(new[] { p[0], p[1] }, Players.Alive);
             Assert.Same(p[1], Players.Nearest(new Vector3(0f, 1f, 5f)));
             Assert.Same(p[0], Players.Nearest(new Vector3(0f, 1f, 5f), p[1]));

@@ -130,6 +130,11 @@ namespace WeaponFramework.Tests
                 turned.Redirect(p[0], new Vector3(5f, 3f, 4f));
                 Assert.Same(p[0], turned.Owner);
                 Assert.True((new Vector3(0f, 12f, 16f) - turned.Velocity).magnitude < 1e-4f);
+
+                shield.transform.position = Players.Center(p[0]) + Vector3.forward * 2f;
+                Fire(p[0], Players.Center(p[0]), 20f);
+                EngineHost.Frames(12);
+                Assert.Equal(70f, Health(p[0])); // turned by P2's surface, it flies back into P1
             }
             finally
             {

@@ -81,15 +81,16 @@ namespace WeaponFramework.Tests
 
         /// <summary>
         /// The next start of the game: Settings' loaded state dropped, then a fresh menu builds the
-        /// list and loads the settings again.
+        /// list and loads the settings again. beforeMenu runs as a mod's Awake, before the menu.
         /// </summary>
-        private static void NextStart()
+        private static void NextStart(Action beforeMenu = null)
         {
             const BindingFlags all = BindingFlags.NonPublic | BindingFlags.Static;
             foreach (string f in new[] { "weapons", "categories", "customWeapons", "customCategories" })
                 ((Dictionary<string, bool>)typeof(Settings).GetField(f, all).GetValue(null)).Clear();
             foreach (string f in new[] { "loaded", "exists", "hasCustom" })
                 typeof(Settings).GetField(f, all).SetValue(null, false);
+            beforeMenu?.Invoke();
             World.ReloadMenu();
             EngineHost.Frames(2);
         }
@@ -102,7 +103,7 @@ namespace WeaponFramework.Tests
             {
                 WeaponRegistry.SetEnabled("vanilla.sniper", false);
                 Assert.Contains("weapon vanilla.sniper = off", File.ReadAllLines(MenuFile));
-                NextStart();
+                NextStart(() => WeaponRegistry.SetEnabled("test.blaster", true)); // the file is read before a mod's switch
                 Assert.False(WeaponRegistry.IsEnabled("vanilla.sniper"));
                 Assert.True(WeaponRegistry.IsEnabled("vanilla.m1"));
             }

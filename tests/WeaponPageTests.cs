@@ -380,13 +380,12 @@ namespace WeaponFramework.Tests
                 pad.RightTrigger.SetState(false);
 
                 InputDevice p3 = ps[0].PlayerActions.Device;
+                ps[0].GetComponent<HealthHandler>().TakeDamage(1000f, null, DamageType.Blunt, false, Vector3.zero, Vector3.zero);
+                ps[1].GetComponent<Fighting>().Dissarm();
                 Open();
                 Press(p3.DPadRight);
-                p3.RightTrigger.SetState(true);
-                EngineHost.Frame();
-                ps[0].GetComponent<HealthHandler>().TakeDamage(1000f, null, DamageType.Blunt, false, Vector3.zero, Vector3.zero);
-                p3.RightTrigger.SetState(false); // died before letting go: the pickup falls above P3's spawn point
-                EngineHost.Frames(2);
+                Press(p3.RightTrigger); // P3 is dead: the pickup falls above P3's spawn point, P2 gets nothing
+                Assert.Null(WeaponRegistry.Held(ps[1]));
                 World.RemovePlayers();
                 Open();
                 Press(pad.DPadRight);

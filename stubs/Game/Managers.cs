@@ -37,21 +37,10 @@ public class ControllerHandler : MonoBehaviour
 
     public List<Controller> players = new List<Controller>();
 
-    // A new list of the living players on each read.
+    // A new list of the joined players, dead or alive, on each read.
     public List<Controller> ActivePlayers
     {
-        get
-        {
-            List<Controller> alive = new List<Controller>();
-            foreach (Controller c in players)
-            {
-                if (c == null) continue;
-                CharacterInformation info = c.GetComponent<CharacterInformation>();
-                if (info != null && info.isDead) continue;
-                alive.Add(c);
-            }
-            return alive;
-        }
+        get { return players.FindAll(delegate(Controller c) { return c != null; }); }
     }
 
     private void Awake()

@@ -215,6 +215,8 @@ public class Explosion : MonoBehaviour
         List<Controller> players = handler != null ? handler.ActivePlayers : new List<Controller>();
         foreach (Controller c in players)
         {
+            CharacterInformation info = c.GetComponent<CharacterInformation>();
+            if (info != null && info.isDead) continue;
             float nearest = float.MaxValue;
             foreach (BodyPart part in c.GetComponentsInChildren<BodyPart>())
             {
@@ -236,7 +238,6 @@ public class Explosion : MonoBehaviour
                 if (rb.isKinematic || part == null || part.isGun) continue;
                 rb.AddForce(away * force * closeness, ForceMode.VelocityChange);
             }
-            CharacterInformation info = c.GetComponent<CharacterInformation>();
             if (info != null && !info.isDead && fall > 0f) info.sinceFallen = Mathf.Min(info.sinceFallen, -fall);
         }
 

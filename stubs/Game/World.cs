@@ -1,6 +1,7 @@
 // Stand-in for the game (Stick Fight): the world the game's scenes would hold, built in code
 // (host's part): the player prefab with its weapons, the managers, the map and the pause menu,
-// plus joining players, walls and level loads for the tests and the example.
+// a blank placeholder for the gift box art, plus joining players, walls and level loads for the
+// tests and the example.
 using System.Collections.Generic;
 using InControl;
 using TMPro;
@@ -52,6 +53,11 @@ public static partial class World
         prefabs = new GameObject("Prefabs");
         prefabs.SetActive(false);
         Object.DontDestroyOnLoad(prefabs);
+        // The game's gift box art (resource "PacketGFX"): a blank placeholder cube.
+        GameObject packet = GameObject.CreatePrimitive(PrimitiveType.Cube);
+        packet.name = "PacketGFX";
+        packet.transform.SetParent(prefabs.transform, false);
+        Resources.Assets["PacketGFX"] = packet;
 
         GameObject explosion = MakeExplosion();
         GameObject player = MakePlayer(explosion);

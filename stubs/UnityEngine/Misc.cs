@@ -95,12 +95,15 @@ namespace UnityEngine
         }
     }
 
-    // The stand-in has no asset files: Load finds nothing.
+    // The stand-in has no asset files: Load finds only what the stand-in game put in Assets.
     public static class Resources
     {
+        internal static readonly Dictionary<string, Object> Assets = new Dictionary<string, Object>();
+
         public static T Load<T>(string path) where T : Object
         {
-            return null;
+            Object found;
+            return Assets.TryGetValue(path, out found) ? found as T : null;
         }
 
         // Every live object of the type, active or not.

@@ -696,7 +696,11 @@ namespace UnityEngine
 
         // A ray (radius 0) or a swept sphere against every candidate, nearest first. A ray that
         // starts inside a shape does not see it; a sphere that overlaps a shape at the start
-        // reports it at distance 0 with point zero and the normal against the sweep.
+        // reports it at distance 0 with point zero and the normal against the sweep. A sphere
+        // that only touches a shape (within Touch) is not inside it: it is swept a hair smaller,
+        // so that it leaves the surface freely.
+        private const float Touch = 0.0001f;
+
         private static List<RaycastHit> Cast(Vector3 origin, float radius, Vector3 direction, float maxDistance,
             int layerMask, QueryTriggerInteraction q)
         {
@@ -707,14 +711,17 @@ namespace UnityEngine
             foreach (KeyValuePair<Collider, PhysicsShape> c in Candidates(layerMask, q))
             {
                 PhysicsShape s = c.Value;
-                if (s.Distance(origin) <= radius)
+                float gap = s.Distance(origin) - radius;
+                bool touches = radius > 0f && gap > -Touch && gap < Touch;
+                if (gap <= 0f && !touches)
                 {
                     if (radius > 0f) hits.Add(new RaycastHit(c.Key, Vector3.zero, -dir, 0f));
                     continue;
                 }
                 float t;
                 Vector3 normal;
-                if (!s.Sweep(origin, dir, radius, out t, out normal) || t > maxDistance) continue;
+                float swept = touches ? Math.Max(0f, radius + gap - Touch) : radius;
+                if (!s.Sweep(origin, dir, swept, out t, out normal) || t > maxDistance) continue;
                 Vector3 at = origin + dir * t - normal * radius;
                 hits.Add(new RaycastHit(c.Key, at, normal, t));
             }
