@@ -694,13 +694,13 @@ namespace UnityEngine
             return n;
         }
 
+        private const float Touch = 0.0001f;
+
         // A ray (radius 0) or a swept sphere against every candidate, nearest first. A ray that
         // starts inside a shape does not see it; a sphere that overlaps a shape at the start
         // reports it at distance 0 with point zero and the normal against the sweep. A sphere
         // that only touches a shape (within Touch) is not inside it: it is swept a hair smaller,
         // so that it leaves the surface freely.
-        private const float Touch = 0.0001f;
-
         private static List<RaycastHit> Cast(Vector3 origin, float radius, Vector3 direction, float maxDistance,
             int layerMask, QueryTriggerInteraction q)
         {
