@@ -347,7 +347,7 @@ namespace WeaponFramework
             // Set before RebuildBag, which returns early while Built is false.
             Built = true;
             RebuildBag();
-            Plugin.Log.LogInfo("Weapon list: " + Weapons.Count + " weapons (" + (Weapons.Count - modded.Count) +
+            Plugin.Log.LogInfo("Weapon list: " + Weapons.Count + " weapons (" + Weapons.FindAll(w => w.IsVanilla).Count +
                                " from the game) in " + categories.Count + " categories.");
             // Listeners run only after the lists, sounds and bag are ready.
             WeaponRegistry.RaiseReady();

@@ -96,9 +96,9 @@ namespace WeaponFramework
                 try
                 {
                     Vector3? d = Redirect(at);
-                    // Near-zero directions are treated as no answer, so they never reach
-                    // normalize.
-                    if (d != null && d.Value.sqrMagnitude > 1e-6f)
+                    // Directions near zero once flattened are treated as no answer, so they
+                    // never reach normalize.
+                    if (d != null && new Vector3(0f, d.Value.y, d.Value.z).sqrMagnitude > 1e-6f)
                     {
                         Vector3 flat = d.Value;
                         flat.x = 0f;

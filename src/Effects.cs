@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 using Object = UnityEngine.Object;
 using Random = UnityEngine.Random;
@@ -16,7 +17,7 @@ namespace WeaponFramework
             GameObject prefab = ExplosionPrefab();
             if (prefab == null)
             {
-                Custom(at, owner, 3f * size, damage * 10f, 15f * size, new Color(1f, 0.6f, 0.2f), true, 0f);
+                Custom(at, owner, 3f * size, damage * 10f, 15f * size, new Color(1f, 0.6f, 0.2f), true, knockDown);
                 return null;
             }
             // Everything happens on the x = 0 play plane.
@@ -71,9 +72,12 @@ namespace WeaponFramework
                 Moves.Push(h.Victim, away * push * (0.5f + 0.5f * closeness));
                 if (knockDown > 0f) Status.Stun(h.Victim, knockDown * (0.5f + 0.5f * closeness));
             }
+            var done = new HashSet<Rigidbody>();
             foreach (Collider col in Physics.OverlapSphere(at, radius, ~0, QueryTriggerInteraction.Ignore))
             {
                 Rigidbody r = col.attachedRigidbody;
+                // A body with several colliders is broken and pushed once.
+                if (r != null && !done.Add(r)) continue;
                 if (r != null && damage > 0f && r.GetComponent<DestructiblePiece>() != null)
                     Hits.Break(col, r.position - at, damage * 5f, owner);
                 // Player body parts are skipped here because players were already pushed through

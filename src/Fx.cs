@@ -94,6 +94,7 @@ namespace WeaponFramework
                         Color ghost = Color.Lerp(mat.color, tint.Value, 0.85f);
                         ghost.a = mat.color.a * Mathf.Lerp(0.35f, 0.8f, k);
                         mat.color = ghost;
+                        Object.Destroy(mat, 1.5f); // goes with the copy
                     }
                     lr.gameObject.AddComponent<FadeSprite>();
                 }

@@ -193,6 +193,8 @@ namespace WeaponFramework
             {
                 if (actions.PunchOrFire.IsPressed)
                 {
+                    // A new press starts from zero, even after a release that was missed.
+                    if (actions.PunchOrFire.WasPressed) h.Charge = 0f;
                     // Charge rises from 0 to 1 over the draw time. For example, with a draw time
                     // of 0.6 s at 60 fps, each frame adds about 0.028, so it is full after 36
                     // frames.
@@ -456,6 +458,9 @@ namespace WeaponFramework
                 return;
             }
             IgnoreHolder(__instance);
+            // A new weapon starts with fresh charge and hold timers, even while fire is held.
+            Controller c = __instance.transform.root.GetComponent<Controller>();
+            if (c != null) held.Remove(c.GetInstanceID());
             WeaponBehaviour b = BehaviourOf(__instance.weapon);
             if (b == null)
             {

@@ -225,7 +225,7 @@ namespace WeaponFramework
         {
             if (!color.HasValue && glow <= 0f && black != null) return black;
 
-            Color c = color ?? Color.black;
+            Color c = color ?? (black != null && black.HasProperty("_Color") ? black.color : Color.black);
             string key = (black != null ? black.GetInstanceID() : 0) + "|" + c + "|" + glow;
             Material m;
             if (mats.TryGetValue(key, out m) && m != null) return m;

@@ -34,9 +34,9 @@ namespace WeaponFramework
             // Knocked down: no pull.
             if (info != null && info.sinceFallen < 0f) return;
 
-            // A velocity-change step aiming the hand at the grip point.
+            // A force step pulling the hand towards the grip point.
             Vector3 push = transform.TransformPoint(Local) - hand.worldCenterOfMass;
-            hand.AddForce(push * Force * Time.deltaTime, ForceMode.VelocityChange);
+            hand.AddForce(push * Force * Time.deltaTime, ForceMode.Force);
         }
     }
 }

@@ -217,8 +217,8 @@ internal static class Training
 
     private static void Prefix(HealthHandler __instance, out float __state)
     {
-        // Starting at -1 tells Postfix that this hit was left alone.
-        __state = -1f;
+        // Starting at NaN tells Postfix that this hit was left alone; health itself may be negative.
+        __state = float.NaN;
         if (!Applies(__instance)) return;
         __state = __instance.health;
         // The large pool keeps the hit from killing, so the whole amount shows up as the drop. For
@@ -228,7 +228,7 @@ internal static class Training
 
     private static void Postfix(HealthHandler __instance, float __state, Controller damager, bool __result)
     {
-        if (__state < 0f) return;
+        if (float.IsNaN(__state)) return;
         var dealt = Pool - __instance.health;
         // Real health is put back before the early return, so it is restored even when the hit was
         // refused or did nothing.

@@ -19,6 +19,7 @@ namespace WeaponFramework.Tests
             piece.transform.position = new Vector3(0f, 1f, -1f);
             crate.AddComponent<Rigidbody>().mass = 2f;
             crate.transform.position = new Vector3(0f, 1f, -1.5f);
+            new GameObject("Lid", typeof(BoxCollider)).transform.SetParent(crate.transform, false); // a second collider, one push
             int shakes = ScreenshakeHandler.Instance.shakeCount, flashes = Object.FindObjectsOfType<FxFlash>().Length;
             try
             {
@@ -71,6 +72,7 @@ namespace WeaponFramework.Tests
             Renderers body = p.GetComponentInChildren<Renderers>();
             Material skin = body.lines[0].sharedMaterial;
             var old = Object.FindObjectsOfType<FadeSprite>().Select(s => s.transform.root).ToList();
+            int materials = Resources.FindObjectsOfTypeAll<Material>().Length;
             Fx.Ghosts(p, Vector3.forward * 2f, 2, Color.white);
             Renderers[] ghosts = Object.FindObjectsOfType<FadeSprite>().Select(s => s.transform.root).Except(old)
                 .Select(t => t.GetComponent<Renderers>()).ToArray();
@@ -83,6 +85,7 @@ namespace WeaponFramework.Tests
             Assert.Equal(1f, skin.color.a);
             EngineHost.Seconds(1.5f);
             Assert.Empty(Object.FindObjectsOfType<FadeSprite>());
+            Assert.Equal(materials, Resources.FindObjectsOfTypeAll<Material>().Length); // the tinted copies went too
         }
 
         [Fact]

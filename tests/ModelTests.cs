@@ -88,8 +88,11 @@ namespace WeaponFramework.Tests
             Assert.Equal(0.15f * 0.25f + 0.75f, barrelMat.color.r, 3);
             Assert.Equal(1f, barrelMat.color.a);
             p.GetComponent<Fighting>().PickUpWeapon(w.GetSiblingIndex());
+            Rigidbody hand = p.GetComponentInChildren<LeftHand>().GetComponent<Rigidbody>();
+            float gap = w.TransformPoint(Vector3.forward).z - hand.worldCenterOfMass.z;
             EngineHost.Frame();
-            Assert.True(p.GetComponentInChildren<LeftHand>().GetComponent<Rigidbody>().velocity.z > 10f); // to the off-hand grip
+            // Pulled to the off-hand grip, never past its mirror point within one physics step.
+            Assert.InRange(hand.velocity.z * Time.fixedDeltaTime, 0.1f * gap, 2f * gap);
             // A base without a Shoot gets a muzzle mark.
             Transform sword = w.parent.GetChild(WeaponRegistry.Get("t4.gift").Index);
             Near(new Vector3(0f, 0.08f, 0.35f), sword.Find("WF Muzzle").localPosition);

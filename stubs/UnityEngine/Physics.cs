@@ -396,8 +396,9 @@ namespace UnityEngine
             m_CustomTensorRotation = false;
         }
 
-        // Force and Impulse are divided by the mass; VelocityChange is taken as
-        // is. Every mode acts as one immediate change of velocity. Kinematic bodies ignore forces.
+        // Force and Impulse are divided by the mass, Force also acts over one physics step
+        // (fixedDeltaTime); VelocityChange is taken as is. Every mode acts as one immediate change
+        // of velocity. Kinematic bodies ignore forces.
         public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force)
         {
             if (m_IsKinematic) return;
@@ -434,6 +435,7 @@ namespace UnityEngine
 
         private Vector3 LinearChange(Vector3 force, ForceMode mode)
         {
+            if (mode == ForceMode.Force) force *= Time.fixedDeltaTime;
             if (mode == ForceMode.Force || mode == ForceMode.Impulse)
                 return force / Math.Max(mass, 1e-7f);
             return force;
@@ -443,6 +445,7 @@ namespace UnityEngine
         private Vector3 AngularChange(Vector3 torque, ForceMode mode)
         {
             if (mode != ForceMode.Force && mode != ForceMode.Impulse) return torque;
+            if (mode == ForceMode.Force) torque *= Time.fixedDeltaTime;
             Quaternion frame = transform.rotation * inertiaTensorRotation;
             Vector3 local = Quaternion.Inverse(frame) * torque;
             Vector3 i = inertiaTensor;
