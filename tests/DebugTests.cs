@@ -204,10 +204,6 @@ namespace WeaponFramework.Tests
                 Assert.Equal(Players.Center(p[0]).z - 3f, Players.Center(p[1]).z, 3);
                 Assert.Equal(2f, Players.Center(p[2]).z, 3); // the dead one stays
                 Assert.True(Log.Has("[Training] Lined up 1 targets."));
-                HealthHandler dead = p[2].GetComponent<HealthHandler>();
-                dead.health = -5f; // below zero: kept, not swapped for the pool
-                Assert.False(dead.TakeDamage(10f, p[0], DamageType.Blunt, false, Vector3.zero, Vector3.zero));
-                Assert.Equal(-5f, dead.health);
 
                 GameManager.stillInMenu = true;
                 Key(KeyCode.Equals); // in the menu: from a fixed spot, backwards

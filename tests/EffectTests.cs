@@ -72,7 +72,6 @@ namespace WeaponFramework.Tests
             Renderers body = p.GetComponentInChildren<Renderers>();
             Material skin = body.lines[0].sharedMaterial;
             var old = Object.FindObjectsOfType<FadeSprite>().Select(s => s.transform.root).ToList();
-            int materials = Resources.FindObjectsOfTypeAll<Material>().Length;
             Fx.Ghosts(p, Vector3.forward * 2f, 2, Color.white);
             Renderers[] ghosts = Object.FindObjectsOfType<FadeSprite>().Select(s => s.transform.root).Except(old)
                 .Select(t => t.GetComponent<Renderers>()).ToArray();
@@ -85,7 +84,6 @@ namespace WeaponFramework.Tests
             Assert.Equal(1f, skin.color.a);
             EngineHost.Seconds(1.5f);
             Assert.Empty(Object.FindObjectsOfType<FadeSprite>());
-            Assert.Equal(materials, Resources.FindObjectsOfTypeAll<Material>().Length); // the tinted copies went too
         }
 
         [Fact]

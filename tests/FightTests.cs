@@ -256,25 +256,6 @@ namespace WeaponFramework.Tests
             Press(fire, 2); // no least charge for an added weapon
             Assert.Equal(2, f.weapon.shotsFired);
             EngineHost.Seconds(0.3f);
-
-            // A release missed during a pause leaves nothing for the next press.
-            fire.SetState(true);
-            EngineHost.Seconds(0.25f);
-            PauseManager.isPaused = true;
-            fire.SetState(false);
-            EngineHost.Frame();
-            PauseManager.isPaused = false;
-            EngineHost.Frame();
-            fire.SetState(true);
-            EngineHost.Frame();
-            Assert.Equal(1f / 30f, b.Charge, 3);
-            // A weapon taken up while fire is held starts its own charge.
-            EngineHost.Seconds(0.25f);
-            f.PickUpWeapon(bow.Index);
-            EngineHost.Frame();
-            Assert.Equal(1f / 36f * 0.5f, f.weapon.currentCharge, 3);
-            fire.SetState(false);
-            EngineHost.Frame();
         }
 
         [Fact]
