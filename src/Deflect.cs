@@ -96,13 +96,13 @@ namespace WeaponFramework
                 try
                 {
                     Vector3? d = Redirect(at);
-                    // Directions near zero once flattened are treated as no answer, so they
-                    // never reach normalize.
-                    if (d != null && new Vector3(0f, d.Value.y, d.Value.z).sqrMagnitude > 1e-6f)
+                    if (d != null)
                     {
                         Vector3 flat = d.Value;
                         flat.x = 0f;
-                        return flat.normalized;
+                        // Directions near zero once flattened are treated as no answer, so they
+                        // never reach normalize.
+                        if (flat.sqrMagnitude > 1e-6f) return flat.normalized;
                     }
                 }
                 catch (Exception e) { Plugin.Log.LogError("A deflect redirect failed: " + e); Redirect = null; }
