@@ -416,11 +416,11 @@ namespace WeaponFramework
         // spawns from it do.  One copy is made per prefab and reused.
         private static GameObject Marked(GameObject prefab)
         {
-            GameObject shield;
+            GameObject copy;
             // A cached copy that has been destroyed is made again.
-            if (markedProjectiles.TryGetValue(prefab, out shield) && shield != null)
+            if (markedProjectiles.TryGetValue(prefab, out copy) && copy != null)
             {
-                return shield;
+                return copy;
             }
             if (markerHolder == null)
             {
@@ -429,13 +429,13 @@ namespace WeaponFramework
                 // The holder is kept across scene loads, so cached copies stay valid.
                 UnityEngine.Object.DontDestroyOnLoad(markerHolder);
             }
-            shield = UnityEngine.Object.Instantiate(prefab, markerHolder.transform, false);
+            copy = UnityEngine.Object.Instantiate(prefab, markerHolder.transform, false);
             // The name is kept so that spawned shots carry the prefab's name and not a clone
             // suffix.
-            shield.name = prefab.name;
-            shield.AddComponent<ShotMarker>();
-            markedProjectiles[prefab] = shield;
-            return shield;
+            copy.name = prefab.name;
+            copy.AddComponent<ShotMarker>();
+            markedProjectiles[prefab] = copy;
+            return copy;
         }
 
         private static readonly Dictionary<GameObject, GameObject> markedProjectiles = new Dictionary<GameObject, GameObject>();

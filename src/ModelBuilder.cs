@@ -83,8 +83,8 @@ namespace WeaponFramework
                 }
             }
 
-            Material silver = StripParts(pickup.transform, pick);
-            Build(pickup.transform, m, pickup.layer, silver, false);
+            Material finish = StripParts(pickup.transform, pick);
+            Build(pickup.transform, m, pickup.layer, finish, false);
 
             // Size to the model's own bounds unless the model gives a PickupCollider.
             Bounds b = m.LocalBounds();
@@ -157,7 +157,7 @@ namespace WeaponFramework
             return found;
         }
 
-        private static void Build(Transform parent, WeaponModel m, int layer, Material black, bool colliders)
+        private static void Build(Transform parent, WeaponModel m, int layer, Material finish, bool colliders)
         {
             int i = 0;
             foreach (WeaponModel.Part p in m.Parts)
@@ -200,7 +200,7 @@ namespace WeaponFramework
 
                 // A named game material wins over the part's colour.
                 Material gm = p.Material != null ? GameMaterial(p.Material) : null;
-                o.GetComponent<MeshRenderer>().sharedMaterial = gm ?? MaterialFor(black, p.Color, p.Glow);
+                o.GetComponent<MeshRenderer>().sharedMaterial = gm ?? MaterialFor(finish, p.Color, p.Glow);
             }
         }
 
@@ -221,16 +221,16 @@ namespace WeaponFramework
             return m;
         }
 
-        private static Material MaterialFor(Material black, Color? color, float glow)
+        private static Material MaterialFor(Material finish, Color? color, float glow)
         {
-            if (!color.HasValue && glow <= 0f && black != null) return black;
+            if (!color.HasValue && glow <= 0f && finish != null) return finish;
 
-            Color c = color ?? (black != null && black.HasProperty("_Color") ? black.color : Color.black);
-            string key = (black != null ? black.GetInstanceID() : 0) + "|" + c + "|" + glow;
+            Color c = color ?? (finish != null && finish.HasProperty("_Color") ? finish.color : Color.black);
+            string key = (finish != null ? finish.GetInstanceID() : 0) + "|" + c + "|" + glow;
             Material m;
             if (mats.TryGetValue(key, out m) && m != null) return m;
 
-            m = black != null ? new Material(black) : new Material(Shader.Find("Standard"));
+            m = finish != null ? new Material(finish) : new Material(Shader.Find("Standard"));
             m.name = "WeaponFramework part";
             if (m.HasProperty("_Color")) m.color = c;
             if (glow > 0f && m.HasProperty("_EmissionColor"))

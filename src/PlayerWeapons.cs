@@ -57,14 +57,14 @@ namespace WeaponFramework
                 Sounds.Pack pk = Sounds.PackFor(Core.ByIndex(i));
                 if (pk == null) continue;
 
-                Weapon player = parent.GetChild(i).GetComponent<Weapon>();
-                if (player == null) continue;
+                Weapon weapon = parent.GetChild(i).GetComponent<Weapon>();
+                if (weapon == null) continue;
 
-                if (pk.Shoot != null) player.clips = pk.Shoot;
-                if (pk.Draw != null) player.drawSounds = pk.Draw;
-                if (pk.Drop != null) player.dropSound = pk.Drop;
-                if (pk.Volume.HasValue) player.volumeFix = pk.Volume.Value;
-                if (pk.Pitch.HasValue) player.pitchFix = pk.Pitch.Value;
+                if (pk.Shoot != null) weapon.clips = pk.Shoot;
+                if (pk.Draw != null) weapon.drawSounds = pk.Draw;
+                if (pk.Drop != null) weapon.dropSound = pk.Drop;
+                if (pk.Volume.HasValue) weapon.volumeFix = pk.Volume.Value;
+                if (pk.Pitch.HasValue) weapon.pitchFix = pk.Pitch.Value;
             }
 
             WeaponRegistry.RaisePlayerArmed(f.GetComponent<Controller>());

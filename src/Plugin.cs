@@ -46,12 +46,12 @@ namespace WeaponFramework
 			new Harmony(Guid).PatchAll(typeof(Plugin).Assembly);
 
 			// Carries the debug keys and the coroutines started from the menu.
-			var adapter = new GameObject("WeaponFramework");
+			var runner = new GameObject("WeaponFramework");
 			// The runner outlives scene loads and stays out of the hierarchy, so coroutines handed
 			// to it survive the menu closing.
-			UnityEngine.Object.DontDestroyOnLoad(adapter);
-			adapter.hideFlags = HideFlags.HideAndDontSave;
-			adapter.AddComponent<DebugKeysRunner>();
+			UnityEngine.Object.DontDestroyOnLoad(runner);
+			runner.hideFlags = HideFlags.HideAndDontSave;
+			runner.AddComponent<DebugKeysRunner>();
 
 			Log.LogInfo(Name + " " + Version + " loaded.");
 		}

@@ -119,23 +119,23 @@ internal static class StatsDump
             Plugin.Log.LogInfo(sb.ToString());
 
             // The pickup's body and every collider it rests on.
-            var held = fighting.weapon.weaponDrop;
-            if (held != null)
+            var pickup = fighting.weapon.weaponDrop;
+            if (pickup != null)
             {
-                var sb2 = new StringBuilder("  its pickup " + held.name + ":");
-                var heldBody = held.GetComponent<Rigidbody>();
-                if (heldBody != null) sb2.Append(" mass " + heldBody.mass + ", drag " + heldBody.drag
-                    + "/" + heldBody.angularDrag + ", interp " + heldBody.interpolation
-                    + ", detect " + heldBody.collisionDetectionMode);
-                var constant = held.GetComponent<ConstantForce>();
+                var sb2 = new StringBuilder("  its pickup " + pickup.name + ":");
+                var pickupBody = pickup.GetComponent<Rigidbody>();
+                if (pickupBody != null) sb2.Append(" mass " + pickupBody.mass + ", drag " + pickupBody.drag
+                    + "/" + pickupBody.angularDrag + ", interp " + pickupBody.interpolation
+                    + ", detect " + pickupBody.collisionDetectionMode);
+                var constant = pickup.GetComponent<ConstantForce>();
                 if (constant != null) sb2.Append(", constant force " + V(constant.force)
                     + " torque " + V(constant.torque));
-                foreach (var collider in held.GetComponentsInChildren<Collider>(true))
+                foreach (var collider in pickup.GetComponentsInChildren<Collider>(true))
                 {
                     sb2.Append("\n    " + collider.GetType().Name + " '" + collider.name + "'"
                         + " trigger " + collider.isTrigger
                         + " scale " + V(collider.transform.lossyScale)
-                        + " at " + V(held.transform.InverseTransformPoint(collider.transform.position)));
+                        + " at " + V(pickup.transform.InverseTransformPoint(collider.transform.position)));
                     var box = collider as BoxCollider;
                     if (box != null) sb2.Append(" size " + V(box.size));
                     var material = collider.sharedMaterial;

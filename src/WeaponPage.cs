@@ -279,15 +279,15 @@ namespace WeaponFramework
 
             // The trigger may come from any connected pad, not only the one driving the menu, so
             // each player's device is checked when the menu's pad didn't press it.
-            InputDevice cf = d != null && d.RightTrigger.WasPressed ? d : null;
-            if (cf == null)
+            InputDevice pressed = d != null && d.RightTrigger.WasPressed ? d : null;
+            if (pressed == null)
                 foreach (var s in Players.All)
                 {
                     var sd = s != null && s.PlayerActions != null ? s.PlayerActions.Device : null;
-                    if (sd != null && sd.RightTrigger.WasPressed) { cf = sd; break; }
+                    if (sd != null && sd.RightTrigger.WasPressed) { pressed = sd; break; }
                 }
-            if (cf == null) return;
-            d = cf;
+            if (pressed == null) return;
+            d = pressed;
 
             // The player whose controller it is; failing that, the one with the lowest id
             Controller who = null;
@@ -371,13 +371,13 @@ namespace WeaponFramework
             ShowModel(source);
 
             // The weapon's measured figures, with the definition's own stats taking precedence
-            var hit = source != null ? source.GetComponent<Weapon>() : null;
+            var weapon = source != null ? source.GetComponent<Weapon>() : null;
             // Only game weapons get a vanilla index for the measured notes; mod weapons pass -1.
             int vanilla = w != null && w.Index < Core.VanillaCount ? w.Index : -1;
             string why = w != null && !string.IsNullOrEmpty(w.Description)
                 ? w.Description
-                : WeaponStats.Note(vanilla, hit);
-            string stats = WeaponStats.Lines(hit, vanilla);
+                : WeaponStats.Note(vanilla, weapon);
+            string stats = WeaponStats.Lines(weapon, vanilla);
             if (w != null && w.Definition != null && w.Definition.Stats != null && w.Definition.Stats.Count > 0)
                 stats = Override(stats, w.Definition.Stats);
             PreviewText.text = PreviewBlock(stats, why);
