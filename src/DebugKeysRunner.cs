@@ -9,7 +9,7 @@ namespace WeaponFramework
     /// debug keys are on and the match is not networked, maps keys to listing, training, slow
     /// motion and giving or dropping weapons for player 1.
     /// </summary>
-    internal sealed class DebugKeysRunner : UnityEngine.MonoBehaviour
+    internal sealed class DebugKeysRunner : MonoBehaviour
     {
         private bool slow;
 
@@ -117,7 +117,7 @@ namespace WeaponFramework
             if (Input.GetKeyDown(KeyCode.BackQuote))
             {
                 foreach (WeaponInfo listed in Core.Weapons)
-                    Plugin.Log.LogInfo("  " + (listed == null ? null : listed.ToString()) + " " + listed.Category + (listed.Enabled ? "" : " (off)"));
+                    Plugin.Log.LogInfo("  " + listed + " " + listed.Category + (listed.Enabled ? "" : " (off)"));
                 StatsDump.Run();
             }
             if (Input.GetKeyDown(KeyCode.Minus))
@@ -138,7 +138,7 @@ namespace WeaponFramework
                 TimeHandler.managerTime = slow ? 0.15f : 1f;
                 // 0.0166 s is about one 60 Hz step; at 0.15 it becomes about 0.0025 s, so physics
                 // keeps pace with the slowed clock.
-                UnityEngine.Time.fixedDeltaTime = slow ? 0.0166f * 0.15f : 0.0166f;
+                Time.fixedDeltaTime = slow ? 0.0166f * 0.15f : 0.0166f;
                 Plugin.Log.LogInfo("Slow motion " + (slow ? "on" : "off"));
             }
 
@@ -161,9 +161,9 @@ namespace WeaponFramework
                 WeaponInfo held = Core.Of(fighting.weapon);
                 // Held weapons with no pickup prefab cannot be dropped.
                 if (held == null || held.Pickup == null) return;
-                UnityEngine.Object.Instantiate(held.Pickup,
-                    Players.Center(human) + Players.Aim(human) * 3f + UnityEngine.Vector3.up * 2f,
-                    UnityEngine.Quaternion.identity);
+                Object.Instantiate(held.Pickup,
+                    Players.Center(human) + Players.Aim(human) * 3f + Vector3.up * 2f,
+                    Quaternion.identity);
                 Plugin.Log.LogInfo("Dropped a " + held.Name + " pickup.");
                 return;
             }

@@ -65,7 +65,7 @@ namespace WeaponFramework
 
         private void Awake()
         {
-            armor = base.GetComponent<Armor>() ?? base.gameObject.AddComponent<Armor>();
+            armor = GetComponent<Armor>() ?? gameObject.AddComponent<Armor>();
             Sync();
         }
 

@@ -86,7 +86,7 @@ namespace WeaponFramework
         {
             // The target category must already exist; an unknown or null category leaves the
             // weapon where it is.
-            if (string.IsNullOrEmpty(id)) return; if (Core.FindCategory(category) == null) return;
+            if (string.IsNullOrEmpty(id) || Core.FindCategory(category) == null) return;
             Core.SetCategory(id, category);
         }
 

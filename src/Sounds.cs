@@ -69,7 +69,7 @@ namespace WeaponFramework
                 if (clips.TryGetValue(SoundKind.Draw, out list)) pack.Draw = list.ToArray();
                 if (clips.TryGetValue(SoundKind.Drop, out list)) pack.Drop = list.ToArray();
                 packs[weapon.Id] = pack;
-                Plugin.Log.LogInfo("Sound pack for " + weapon.Id + ": " + (files.Length) + " files.");
+                Plugin.Log.LogInfo("Sound pack for " + weapon.Id + ": " + files.Length + " files.");
             }
         }
 

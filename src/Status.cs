@@ -56,7 +56,7 @@ namespace WeaponFramework
         {
             if (c == null) return;
             foreach (DamageOverTime d in c.GetComponents<DamageOverTime>())
-                if (d.Kind == "burn") UnityEngine.Object.Destroy(d);
+                if (d.Kind == "burn") Object.Destroy(d);
         }
 
         public static bool IsBurning(Controller c)
@@ -150,13 +150,13 @@ namespace WeaponFramework
 
             if (torso != null) torso.TakeDamage(dps * 0.25f, by);
 
-            Vector3 at = Players.Center(victim) + UnityEngine.Random.insideUnitSphere * 0.35f;
+            Vector3 at = Players.Center(victim) + Random.insideUnitSphere * 0.35f;
             Fx.Flash(at, color, 0.45f, 0.3f);
             if (Kind == "burn")
                 for (int i = 0; i < 2; i++)
                 {
-                    Vector3 p = at + new Vector3(0f, 0f, UnityEngine.Random.Range(-0.3f, 0.3f));
-                    Fx.Line("WF Ember", p, p + new Vector3(0f, UnityEngine.Random.Range(0.4f, 0.8f), UnityEngine.Random.Range(-0.15f, 0.15f)),
+                    Vector3 p = at + new Vector3(0f, 0f, Random.Range(-0.3f, 0.3f));
+                    Fx.Line("WF Ember", p, p + new Vector3(0f, Random.Range(0.4f, 0.8f), Random.Range(-0.15f, 0.15f)),
                             color, 0.07f, 0.3f, 2.2f, false);
                 }
         }

@@ -312,7 +312,7 @@ namespace WeaponFramework
             // Runs on the persistent runner when there is one, since this page may be hidden or
             // destroyed once the menu closes; the page itself is only the fallback.
             var runner = Object.FindObjectOfType<DebugKeysRunner>() as MonoBehaviour;
-            (runner ?? (MonoBehaviour)this).StartCoroutine(Hand(who, w, d));
+            (runner ?? this).StartCoroutine(Hand(who, w, d));
         }
 
         // Waits (at most a second) for the trigger to be let go, then gives the weapon to a living
