@@ -104,11 +104,11 @@ namespace WeaponFramework
             // The prefab is cached after the first lookup; a failed lookup returns null and is
             // retried on the next call.
             if (explosion != null) return explosion;
-            // The explosion is taken from what the projectile of loadout slot 3 spawns after its
+            // The explosion is taken from what the grenade launcher's projectile spawns after its
             // delay.
-            Weapon rocket = Core.PrefabWeapon(3);
-            SpawnObjectAfterDelay child = rocket != null && rocket.projectile != null
-                ? rocket.projectile.GetComponentInChildren<SpawnObjectAfterDelay>(true) : null;
+            Weapon launcher = Core.PrefabWeapon((int)VanillaWeapon.GrenadeLauncher);
+            SpawnObjectAfterDelay child = launcher != null && launcher.projectile != null
+                ? launcher.projectile.GetComponentInChildren<SpawnObjectAfterDelay>(true) : null;
             explosion = child != null ? child.objectToSpawn : null;
             return explosion;
         }

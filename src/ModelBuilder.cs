@@ -108,7 +108,7 @@ namespace WeaponFramework
         // Parts only, no colliders.
         public static void BuildVisual(Transform parent, WeaponModel m)
         {
-            Build(parent, m, parent.gameObject.layer, GameMaterial("WeaponMaterial"), false);
+            Build(parent, m, parent.gameObject.layer, GameMaterial(GameMaterials.Weapon), false);
         }
 
         // Removes the stock parts (and their colliders with them), leaving the except transform
@@ -137,7 +137,7 @@ namespace WeaponFramework
 
                 var r = t.GetComponent<MeshRenderer>();
                 if (found == null && r != null && r.sharedMaterial != null
-                    && r.sharedMaterial.name.StartsWith("WeaponMaterial"))
+                    && r.sharedMaterial.name.StartsWith(GameMaterials.Weapon))
                     found = r.sharedMaterial;
 
                 gone.Add(t.gameObject);
